@@ -17,7 +17,6 @@ using System.Diagnostics;
 using System.Management;
 using Microsoft.Win32;
 using System.Collections.Generic;
-using DevExpress.XtraCharts;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Models.TMYL3;

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace IntelligentPlanning
+{
+    /// <summary>
+    /// The OpenData mode's store of draw lines: one append-only file per lottery code in the
+    /// Store folder beside the history files.
+    /// </summary>
+    public static class HistoryStore
+    {
+        private static string GetPath(string lotteryCode)
+        {
+            return Path.Combine(LotteryHelper.smethod_59(), "Store", lotteryCode + ".txt");
+        }
+
+        /// <summary>How many lines are stored for the code, or -1 when nothing is stored yet.</summary>
+        public static int smethod_10(string lotteryCode)
+        {
+            string path = GetPath(lotteryCode);
+            return File.Exists(path) ? LotteryHelper.smethod_41(path).Count : -1;
+        }
+
+        /// <summary>The newest count lines, newest first.</summary>
+        public static List<string> smethod_9(string lotteryCode, int count)
+        {
+            string path = GetPath(lotteryCode);
+            if (!File.Exists(path))
+            {
+                return new List<string>();
+            }
+            return LotteryHelper.smethod_41(path).OrderByDescending(t => t, System.StringComparer.Ordinal).Take(count).ToList();
+        }
+
+        /// <summary>Appends the lines to the code's store.</summary>
+        public static void smethod_7(List<string> lines, string lotteryCode)
+        {
+            string path = GetPath(lotteryCode);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.AppendAllLines(path, lines, Encoding.UTF8);
+        }
+    }
+}
