@@ -20,33 +20,4 @@ namespace IntelligentPlanning
             WebLog.WebLogAgent.Warn(history.Type + " " + history.Message);
         }
     }
-
-    public static class AppInfo
-    {
-        /// <summary>Base URL of the open-data service, from the settings.</summary>
-        public static string OpenCodeUrl = "";
-    }
-
-    public static class JsonExtensions
-    {
-        public static string ToJson(this object value)
-        {
-            return Newtonsoft.Json.JsonConvert.SerializeObject(value);
-        }
-    }
-}
-
-namespace WebLog
-{
-    /// <summary>Appends warnings to WebLog.txt beside the program.</summary>
-    public static class WebLogAgent
-    {
-        public static void Warn(string message)
-        {
-            lock (typeof(WebLogAgent))
-            {
-                System.IO.File.AppendAllText(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "WebLog.txt"), System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + message + System.Environment.NewLine);
-            }
-        }
-    }
 }

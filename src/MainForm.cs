@@ -3,11 +3,6 @@ using System.Windows.Forms;
 
 namespace IntelligentPlanning
 {
-    public static class UiHost
-    {
-        public static MainForm form_0;
-    }
-
     /// <summary>
     /// The main window: the lottery with its draw count, the draw lines newest first, the warning
     /// of the last failure, and a command that queues draw lines from a text file.

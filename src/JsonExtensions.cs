@@ -1,0 +1,10 @@
+namespace IntelligentPlanning
+{
+    public static class JsonExtensions
+    {
+        public static string ToJson(this object value)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(value);
+        }
+    }
+}

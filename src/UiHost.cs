@@ -1,0 +1,8 @@
+namespace IntelligentPlanning
+{
+    /// <summary>Holds the main window that OpenCodeFetcher refreshes.</summary>
+    public static class UiHost
+    {
+        public static MainForm form_0;
+    }
+}
