@@ -246,10 +246,11 @@ public class PlatformTests : TestBase
         {
             Thread.Sleep(100);
         }
-        string push = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"lottery\":\"1\",\"data\":[{\"periods\":\"" + Issue(3) + "\",\"number\":\"3,3,3,3,3\"}]}"));
-        Utility.WebSocketHelper.OnMessage(push);
         Assert.Equal(SscLines(1, 3), fetcher.Results);
         Assert.Equal(SscLines(1, 3), File.ReadAllLines(HistoryFile(LotteryType.CQSSC)));
         Assert.Equal(SscLines(1, 3), Shown());
+        string push = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"lottery\":\"1\",\"data\":[{\"periods\":\"" + Issue(3) + "\",\"number\":\"3,3,3,3,3\"}]}"));
+        Utility.WebSocketHelper.OnMessage(push);
+        Assert.Equal(SscLines(1, 3), fetcher.Results);
     }
 }
