@@ -7,7 +7,7 @@ namespace IntelligentPlanning
 {
     /// <summary>
     /// The OpenData mode's store of draw lines: one append-only file per lottery code in the
-    /// Store folder beside the history files.
+    /// Store folder beside the history files, each draw line stored once.
     /// </summary>
     public static class HistoryStore
     {
@@ -34,12 +34,13 @@ namespace IntelligentPlanning
             return LotteryHelper.smethod_41(path).OrderByDescending(t => t, System.StringComparer.Ordinal).Take(count).ToList();
         }
 
-        /// <summary>Appends the lines to the code's store.</summary>
+        /// <summary>Appends to the code's store the lines that it does not hold yet, each once.</summary>
         public static void smethod_7(List<string> lines, string lotteryCode)
         {
             string path = GetPath(lotteryCode);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.AppendAllLines(path, lines, Encoding.UTF8);
+            HashSet<string> stored = new HashSet<string>(File.Exists(path) ? LotteryHelper.smethod_41(path) : new List<string>());
+            File.AppendAllLines(path, lines.Where(stored.Add).ToList(), Encoding.UTF8);
         }
     }
 }

@@ -55,6 +55,20 @@ public class HistoryTests : TestBase
     }
 
     [Fact]
+    public void OpenDataStoreKeepsEachDrawOnceWhenARefreshOverlapsIt()
+    {
+        AppState.appType_0 = ConfigurationStatus.AppType.OpenData;
+        AppState.scaccountData_0.Configuration.LotteryMapping["CQSSC"] = "1";
+        AppState.bool_15 = true;
+        File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 10));
+        Draws(LotteryType.CQSSC, SscDraws(1, 15));
+        OpenCodeFetcher fetcher = Fetcher(AppState.fbao_0, LotteryType.CQSSC, requiredCount: 1);
+        Assert.True(fetcher.FetchAndSave());
+        Assert.Equal(15, HistoryStore.smethod_10("CQSSC"));
+        Assert.Equal(SscLines(6, 15), fetcher.Results);
+    }
+
+    [Fact]
     public void QueuedLinesReplaceTheHistoryOnTheNextRefresh()
     {
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 2));
