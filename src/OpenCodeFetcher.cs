@@ -181,7 +181,7 @@ internal class OpenCodeFetcher
 				{
 					// Creates the file so the next start takes the import branch. ResultCount
 					// stays -1 in this case.
-					File.Create(this.Context.DataFilePath);
+					File.Create(this.Context.DataFilePath).Dispose();
 				}
 			}
 			else
@@ -555,7 +555,7 @@ internal class OpenCodeFetcher
                     flag2 = false;
                     break;
                 }
-                if (!dictionary.ContainsKey(item.issue))
+                if (!dictionary.ContainsKey(text3))
                 {
                     dictionary[text3] = string.Empty;
                     this.Context.AddedCount++;
@@ -723,6 +723,7 @@ internal class OpenCodeFetcher
 				this.Platform.Prize = (1800.0 + Convert.ToDouble(xb) * 2.0 * 10.0).ToString();
 			}
 			Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			bool flag2 = true;
 			// The array text ends with the last object's '}', so splitting on '},' leaves that
 			// whole object as the final element. The loop stops at Length - 1 and never processes
 			// it.
@@ -757,6 +758,7 @@ internal class OpenCodeFetcher
 						// Same stop rule as the other fetchers: stop at the first stored line,
 						// succeed only if method_0 is false or something new was gathered.
 						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag2 = false;
 						break;
 					}
 					if (!dictionary.ContainsKey(text5))
@@ -766,9 +768,9 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			// CheckResetNeeded runs here even when the scan stopped at a known line. It still
-			// takes effect only when RequiredCount is non-zero.
-			if (this.CheckResetNeeded(dictionary, ref flag))
+			// CheckResetNeeded runs only when the scan never met a stored line. It still takes
+			// effect only when RequiredCount is non-zero.
+			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
 			{
 			}
 		}
@@ -837,6 +839,7 @@ internal class OpenCodeFetcher
 			// after that name is taken. If the name is absent, IndexOf returns -1.
 			this.Platform.Token = LotteryHelper.smethod_256(text, "value=\"", "\"", text.IndexOf("__RequestVerificationToken"));
 			Dictionary<string, string> history = LotteryHelper.smethod_319(this.Results);
+			bool flag2 = true;
 			string[] issues = Strings.Split(issuesText, "},", -1, CompareMethod.Binary);
 			for (int i = 0; i < issues.Length - 1; i++)
 			{
@@ -860,6 +863,7 @@ internal class OpenCodeFetcher
 					if (history.ContainsKey(issueLine))
 					{
 						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag2 = false;
 						break;
 					}
 					if (!dictionary.ContainsKey(issueLine))
@@ -869,7 +873,7 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (this.CheckResetNeeded(dictionary, ref flag))
+			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
 			{
 			}
 		}
@@ -914,6 +918,7 @@ internal class OpenCodeFetcher
 			this.Platform.Expect = LotteryHelper.smethod_301(this.Platform.Expect, this.Lottery);
             this.Platform.Token = LotteryHelper.smethod_256(text, "value=\"", "\"", text.IndexOf("__RequestVerificationToken"));
             Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+            bool flag2 = true;
 			string[] array = Strings.Split(text2, "},", -1, CompareMethod.Binary);
 			for (int i = 0; i < array.Length - 1; i++)
 			{
@@ -934,6 +939,7 @@ internal class OpenCodeFetcher
 					if (dictionary2.ContainsKey(text5))
 					{
 						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag2 = false;
 						break;
 					}
 					if (!dictionary.ContainsKey(text5))
@@ -943,7 +949,7 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (this.CheckResetNeeded(dictionary, ref flag))
+			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
 			{
 			}
 		}
@@ -983,6 +989,7 @@ internal class OpenCodeFetcher
 			// the general catch before any lines are appended.
 			GdylOpenCode gdylOpenCode = JsonConvert.DeserializeObject<GdylOpenCode>(text);
 			Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			bool flag3 = true;
 			// As in FetchLgzxResults, the final split element is left out by the loop bound.
 			string[] array = Strings.Split(jsonStr, "},", -1, CompareMethod.Binary);
 			for (int i = 0; i < array.Length - 1; i++)
@@ -1007,6 +1014,7 @@ internal class OpenCodeFetcher
 					if (dictionary2.ContainsKey(text4))
 					{
 						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag3 = false;
 						break;
 					}
 					if (!dictionary.ContainsKey(text4))
@@ -1016,7 +1024,7 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (this.CheckResetNeeded(dictionary, ref flag))
+			if (flag3 && this.CheckResetNeeded(dictionary, ref flag))
 			{
 			}
 			// When Expect is empty it comes from OddsRestrict. Otherwise it advances only if the
@@ -1095,6 +1103,7 @@ internal class OpenCodeFetcher
 			this.Platform.int_0 = 0;
 
 			Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			bool flag2 = true;
 			// Splitting on '},{' leaves no extra tail element, so every entry is processed and the
 			// loop runs to Length.
 			string[] array = Strings.Split(text2, "},{", -1, CompareMethod.Binary);
@@ -1122,6 +1131,7 @@ internal class OpenCodeFetcher
 					if (dictionary2.ContainsKey(text5))
 					{
 						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag2 = false;
 						break;
 					}
 					if (!dictionary.ContainsKey(text5))
@@ -1131,7 +1141,7 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (this.CheckResetNeeded(dictionary, ref flag))
+			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
 			{
 			}
 		}
@@ -1240,7 +1250,7 @@ internal class OpenCodeFetcher
                     flag2 = false;
                     break;
                 }
-                if (!dictionary.ContainsKey(item.cycle_value))
+                if (!dictionary.ContainsKey(text5))
                 {
                     dictionary[text5] = string.Empty;
                     this.Context.AddedCount++;
@@ -1401,7 +1411,7 @@ internal class OpenCodeFetcher
                     flag2 = false;
                     break;
                 }
-                if (!dictionary.ContainsKey(item.cycle_issue))
+                if (!dictionary.ContainsKey(text2))
                 {
                     dictionary[text2] = string.Empty;
                     this.Context.AddedCount++;
@@ -1593,7 +1603,7 @@ internal class OpenCodeFetcher
                     break;
                 }
 
-                if (!pAddData.ContainsKey(item.bet_no))
+                if (!pAddData.ContainsKey(singleOpencode))
                 {
                     pAddData[singleOpencode] = string.Empty;
                     this.Context.AddedCount++;
@@ -1691,7 +1701,7 @@ internal class OpenCodeFetcher
 					flag2 = false;
 					break;
 				}
-				if (!dictionary.ContainsKey(item.SerialNumber))
+				if (!dictionary.ContainsKey(text4))
 				{
 					dictionary[text4] = string.Empty;
 					this.Context.AddedCount++;
@@ -1975,7 +1985,7 @@ internal class OpenCodeFetcher
                     isExpectChanged = false;
                     break;
                 }
-                if (!dictionary.ContainsKey(item.numero))
+                if (!dictionary.ContainsKey(singleOpencode))
                 {
                     dictionary[singleOpencode] = string.Empty;
                     this.Context.AddedCount++;
@@ -2055,7 +2065,7 @@ internal class OpenCodeFetcher
                     isExpectChanged = false;
                     break;
                 }
-                if (!dictionary.ContainsKey(item.issue))
+                if (!dictionary.ContainsKey(singleOpencode))
                 {
                     dictionary[singleOpencode] = string.Empty;
                     this.Context.AddedCount++;
@@ -2150,7 +2160,7 @@ internal class OpenCodeFetcher
                     break;
                 }
 
-                if (!crawlExpectDic.ContainsKey(item.bet_no))
+                if (!crawlExpectDic.ContainsKey(singleOpencode))
                 {
                     crawlExpectDic[singleOpencode] = string.Empty;
                     this.Context.AddedCount++;
@@ -2321,7 +2331,7 @@ internal class OpenCodeFetcher
                     break;
                 }
  
-                if (!singleOpencodeDic.ContainsKey(item.issueNO))
+                if (!singleOpencodeDic.ContainsKey(singleOpencode))
                 {
                     singleOpencodeDic[singleOpencode] = string.Empty;
                     this.Context.AddedCount++;

@@ -32,7 +32,7 @@ public class PlatformTests : TestBase
     {
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 2));
         Draws(LotteryType.CQSSC, SscDraws(1, 5));
-        OpenCodeFetcher fetcher = Fetcher(Platform(name), LotteryType.CQSSC);
+        OpenCodeFetcher fetcher = Fetcher(Platform(name), LotteryType.CQSSC, requiredCount: 3);
         Assert.True(fetcher.FetchAndSave());
         Assert.Equal(SscLines(1, 5), fetcher.Results);
         Assert.Equal(5, File.ReadAllLines(HistoryFile(LotteryType.CQSSC)).Length);
@@ -55,7 +55,7 @@ public class PlatformTests : TestBase
         string code = "03,01,10,02,04,05,06,07,08,09";
         Draws(LotteryType.VRPK10, Enumerable.Range(1, 4).Select(n => Issue(n) + "\t" + code).ToArray());
         File.WriteAllLines(HistoryFile(LotteryType.VRPK10), new[] { Issue(2) + "\t3,1,10,2,4,5,6,7,8,9" });
-        OpenCodeFetcher fetcher = Fetcher(Platform(name), LotteryType.VRPK10);
+        OpenCodeFetcher fetcher = Fetcher(Platform(name), LotteryType.VRPK10, requiredCount: 2);
         Assert.True(fetcher.FetchAndSave());
         Assert.Equal(new[] { 4, 3, 2 }.Select(n => Issue(n) + "\t3,1,10,2,4,5,6,7,8,9"), fetcher.Results);
         Assert.Equal(32, Platform(name).Token.Length);
