@@ -42,8 +42,8 @@ namespace IntelligentPlanning
 
         public ConfigurationStatus(LotteryType type)
         {
-            string name = LotteryHelper.smethod_299(type);
-            this.Lottery = new LotteryInfo { Name = name, Type = type, Group = LotteryHelper.smethod_321(name, LotteryHelper.smethod_300(type)) };
+            string name = LotteryHelper.GetLotteryName(type);
+            this.Lottery = new LotteryInfo { Name = name, Type = type, Group = LotteryHelper.GetLotteryGroup(name, LotteryHelper.GetLotteryCode(type)) };
         }
 
         public LotteryInfo Lottery { get; }

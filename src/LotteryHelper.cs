@@ -28,49 +28,49 @@ namespace IntelligentPlanning
         };
 
         /// <summary>Reads the non-empty lines of a history file.</summary>
-        public static List<string> smethod_41(string path)
+        public static List<string> ReadLines(string path)
         {
             return File.ReadAllLines(path, Encoding.UTF8).Where(t => t.Trim() != "").ToList();
         }
 
         /// <summary>Writes the lines to a history file, replacing it.</summary>
-        public static void smethod_47(string path, List<string> lines)
+        public static void WriteLines(string path, List<string> lines)
         {
             File.WriteAllLines(path, lines, Encoding.UTF8);
         }
 
         /// <summary>The folder of the history files, ending in a separator.</summary>
-        public static string smethod_59()
+        public static string GetDataDirectory()
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenCode") + Path.DirectorySeparatorChar;
         }
 
         /// <summary>A copy of the queued lines, so the queue can be cleared afterwards.</summary>
-        public static List<string> smethod_70(List<string> lines)
+        public static List<string> CopyLines(List<string> lines)
         {
             return new List<string>(lines);
         }
 
         /// <summary>Brings the separators of a raw winning number to commas: '1 2 3' or '1|2|3' become '1,2,3'.</summary>
-        public static string smethod_80(string code)
+        public static string NormalizeSeparators(string code)
         {
             return Regex.Replace(code.Trim(), "[ |]+", ",");
         }
 
         /// <summary>True when the code holds digits only.</summary>
-        public static bool smethod_182(string code)
+        public static bool IsDigits(string code)
         {
             return code.All(char.IsDigit);
         }
 
         /// <summary>The keys of a dictionary as a list.</summary>
-        public static List<T> smethod_187<T>(Dictionary<T, string> dictionary)
+        public static List<T> GetKeys<T>(Dictionary<T, string> dictionary)
         {
             return dictionary.Keys.ToList();
         }
 
         /// <summary>Reverses the open-data service's encoding: Base64 of the text XOR-ed with the key's bytes.</summary>
-        public static string smethod_201(string text, string key)
+        public static string DecodeOpenData(string text, string key)
         {
             byte[] data = Convert.FromBase64String(text);
             byte[] keyBytes = Encoding.UTF8.GetBytes(key);
@@ -82,13 +82,13 @@ namespace IntelligentPlanning
         }
 
         /// <summary>This machine's name behind the given prefix.</summary>
-        public static string smethod_220(string prefix)
+        public static string GetMachineName(string prefix)
         {
             return prefix + Environment.MachineName;
         }
 
         /// <summary>The text between start and end, searched from index; "" when either marker is absent.</summary>
-        public static string smethod_256(string text, string start, string end, int index)
+        public static string GetTextBetween(string text, string start, string end, int index)
         {
             int begin = text.IndexOf(start, Math.Max(index, 0), StringComparison.Ordinal);
             if (begin < 0)
@@ -101,7 +101,7 @@ namespace IntelligentPlanning
         }
 
         /// <summary>The issue after the given one: its trailing number plus one, width kept ('20261215009' gives '20261215010').</summary>
-        public static string smethod_285(string issue, string lotteryCode)
+        public static string GetNextIssue(string issue, string lotteryCode)
         {
             Match match = Regex.Match(issue ?? "", "(\\d+)$");
             if (!match.Success)
@@ -112,43 +112,43 @@ namespace IntelligentPlanning
             return issue.Substring(0, match.Index) + next;
         }
 
-        public static string smethod_299(ConfigurationStatus.LotteryType lottery)
+        public static string GetLotteryName(ConfigurationStatus.LotteryType lottery)
         {
             return LotteryNames[lottery];
         }
 
-        public static string smethod_300(ConfigurationStatus.LotteryType lottery)
+        public static string GetLotteryCode(ConfigurationStatus.LotteryType lottery)
         {
             return lottery.ToString();
         }
 
         /// <summary>The platform's issue in the history's form, without dashes.</summary>
-        public static string smethod_301(string issue, ConfigurationStatus.LotteryType lottery)
+        public static string FormatExpect(string issue, ConfigurationStatus.LotteryType lottery)
         {
             return issue.Replace("-", "");
         }
 
         /// <summary>SSC and 3D codes lose their separators; other groups keep them.</summary>
-        public static string smethod_306(string code, ConfigurationStatus.LotteryType lottery)
+        public static string FormatCode(string code, ConfigurationStatus.LotteryType lottery)
         {
-            ConfigurationStatus.LotteryGroup group = smethod_321(smethod_299(lottery), smethod_300(lottery));
+            ConfigurationStatus.LotteryGroup group = GetLotteryGroup(GetLotteryName(lottery), GetLotteryCode(lottery));
             return group == ConfigurationStatus.LotteryGroup.GPSSC || group == ConfigurationStatus.LotteryGroup.GP3D ? code.Replace(",", "") : code;
         }
 
         /// <summary>11选5 numbers as two digits with commas: '1,2,3,4,5' gives '01,02,03,04,05'.</summary>
-        public static string smethod_311(string code)
+        public static string Format11X5Code(string code)
         {
             return string.Join(",", code.Split(',').Select(t => int.Parse(t).ToString("00")));
         }
 
         /// <summary>PK10 numbers without padding, with commas: ten numbers give 20 characters.</summary>
-        public static string smethod_313(string code)
+        public static string FormatPK10Code(string code)
         {
             return string.Join(",", code.Split(',').Select(t => int.Parse(t).ToString()));
         }
 
         /// <summary>The history lines as dictionary keys.</summary>
-        public static Dictionary<string, string> smethod_319(List<string> lines)
+        public static Dictionary<string, string> ToLineDictionary(List<string> lines)
         {
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             foreach (string line in lines)
@@ -159,7 +159,7 @@ namespace IntelligentPlanning
         }
 
         /// <summary>The lottery group from its name and code.</summary>
-        public static ConfigurationStatus.LotteryGroup smethod_321(string name, string code)
+        public static ConfigurationStatus.LotteryGroup GetLotteryGroup(string name, string code)
         {
             if (name.Contains("涨跌") || code.EndsWith("UPDOWN"))
             {

@@ -30,7 +30,7 @@ namespace IntelligentPlanning
 
         public void RefreshList(List<string> lines, ConfigurationStatus.LotteryType lottery, int resultCount)
         {
-            this.lotteryLabel.Text = string.Format("{0}  共{1}期", LotteryHelper.smethod_299(lottery), resultCount);
+            this.lotteryLabel.Text = string.Format("{0}  共{1}期", LotteryHelper.GetLotteryName(lottery), resultCount);
             this.listBox.BeginUpdate();
             this.listBox.Items.Clear();
             this.listBox.Items.AddRange(lines.ToArray());
@@ -45,7 +45,7 @@ namespace IntelligentPlanning
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    AppState.list_11.AddRange(LotteryHelper.smethod_41(dialog.FileName));
+                    AppState.list_11.AddRange(LotteryHelper.ReadLines(dialog.FileName));
                 }
             }
         }

@@ -60,8 +60,8 @@ internal class OpenCodeFetcher
 	public PTBase Platform;
 
 	/// <summary>
-	/// Consulted through method_0 when a fetcher reaches a line already in history. The fetch then
-	/// counts as a success if method_0 is false, or if at least one new line was collected before
+	/// Consulted through IsStopped when a fetcher reaches a line already in history. The fetch then
+	/// counts as a success if IsStopped is false, or if at least one new line was collected before
 	/// the match.
 	/// </summary>
 	private StopChecker stopChecker;
@@ -73,7 +73,7 @@ internal class OpenCodeFetcher
 
 	/// <summary>
 	/// -1 means the count is not known yet. In OpenData mode it starts from
-	/// HistoryStore.smethod_10. AppendResults raises it by one per appended line, and
+	/// HistoryStore.GetCount. AppendResults raises it by one per appended line, and
 	/// CheckResetNeeded sets it to 0 when it clears history. The UI refresh receives this value
 	/// alongside Results.
 	/// </summary>
@@ -105,7 +105,7 @@ internal class OpenCodeFetcher
 	public List<string> NewResults = new List<string>();
 
 	/// <summary>
-	/// Issue of the newest line after smethod_285. It is only updated in OpenData mode and cleared
+	/// Issue of the newest line after GetNextIssue. It is only updated in OpenData mode and cleared
 	/// by Reset.
 	/// </summary>
 	public string LastIssue = "";
@@ -142,39 +142,39 @@ internal class OpenCodeFetcher
 	/// <summary>
 	/// Fills Context from Lottery, makes sure the data directory exists, then loads history. In
 	/// OpenData mode HistoryStore is the source of truth. When the store reports -1, the text file
-	/// is imported into it once in ascending order; otherwise only smethod_9 with 10 is loaded.
+	/// is imported into it once in ascending order; otherwise only GetLatest with 10 is loaded.
 	/// Other modes simply read the text file if it exists.
 	/// </summary>
 	public void Initialize()
 	{
 		// Context fields are filled before the file path is built, because the path concatenates
 		// DataDirectory and LotteryCode.
-		this.Context.DataDirectory = LotteryHelper.smethod_59();
-		this.Context.LotteryCode = LotteryHelper.smethod_300(this.Lottery);
+		this.Context.DataDirectory = LotteryHelper.GetDataDirectory();
+		this.Context.LotteryCode = LotteryHelper.GetLotteryCode(this.Lottery);
 		// Plain concatenation: with lottery code X the file is DataDirectory followed by 'X.txt'.
 		this.Context.DataFilePath = this.Context.DataDirectory + this.Context.LotteryCode + ".txt";
-		this.Context.LotteryName = LotteryHelper.smethod_299(this.Lottery);
+		this.Context.LotteryName = LotteryHelper.GetLotteryName(this.Lottery);
 		if (!Directory.Exists(this.Context.DataDirectory))
 		{
 			Directory.CreateDirectory(this.Context.DataDirectory);
 		}
 		if (AppState.appType_0 == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
         {
-            // The code treats -1 from smethod_10 as 'nothing stored for this code yet', which
+            // The code treats -1 from GetCount as 'nothing stored for this code yet', which
             // selects the import branch below.
-            this.ResultCount = HistoryStore.smethod_10(this.Context.LotteryCode);
+            this.ResultCount = HistoryStore.GetCount(this.Context.LotteryCode);
 			if (this.ResultCount == -1)
 			{
 				if (File.Exists(this.Context.DataFilePath))
 				{
 					// The whole file is read into Results here. Unlike the store branch, this
 					// import keeps every line.
-					this.Results = LotteryHelper.smethod_41(this.Context.DataFilePath);
+					this.Results = LotteryHelper.ReadLines(this.Context.DataFilePath);
 
                     // Sorted ascending before saving, so the store receives the oldest line first.
                     // FetchAndSave sorts NewResults the same way before its own store write.
                     this.Results.Sort();
-                    HistoryStore.smethod_7(this.Results, this.Context.LotteryCode);
+                    HistoryStore.Append(this.Results, this.Context.LotteryCode);
                     this.ResultCount = this.Results.Count;
 				}
 				else
@@ -186,15 +186,15 @@ internal class OpenCodeFetcher
 			}
 			else
 			{
-				// Only the slice returned by smethod_9 with 10 is held in memory, while
+				// Only the slice returned by GetLatest with 10 is held in memory, while
 				// ResultCount keeps the store's full count. So ResultCount can be larger than
 				// Results.Count.
-				this.Results = HistoryStore.smethod_9(this.Context.LotteryCode, 10);
+				this.Results = HistoryStore.GetLatest(this.Context.LotteryCode, 10);
 			}
 		}
 		else if (File.Exists(this.Context.DataFilePath))
 		{
-			this.Results = LotteryHelper.smethod_41(this.Context.DataFilePath);
+			this.Results = LotteryHelper.ReadLines(this.Context.DataFilePath);
 		}
 	}
 
@@ -249,19 +249,19 @@ internal class OpenCodeFetcher
 				if (AppState.appType_0 == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
                 {
 					// Only newly appended lines go to the store. Results is then reloaded through
-					// smethod_9 with 10, replacing the trimmed list.
+					// GetLatest with 10, replacing the trimmed list.
 					if (this.NewResults.Count > 0)
 					{
 						this.NewResults.Sort();
-						HistoryStore.smethod_7(this.NewResults, this.Context.LotteryCode);
-						this.Results = HistoryStore.smethod_9(this.Context.LotteryCode, 10);
+						HistoryStore.Append(this.NewResults, this.Context.LotteryCode);
+						this.Results = HistoryStore.GetLatest(this.Context.LotteryCode, 10);
 					}
 				}
 				else
 				{
 					// Outside OpenData mode the whole trimmed list is rewritten to the file on
 					// every successful fetch, even when nothing new was found.
-					LotteryHelper.smethod_47(this.Context.DataFilePath, this.Results);
+					LotteryHelper.WriteLines(this.Context.DataFilePath, this.Results);
 				}
 				return true;
 			}
@@ -285,7 +285,7 @@ internal class OpenCodeFetcher
 			// The queued lines replace Results wholesale. NewResults stays empty, so in OpenData
 			// mode these lines are not written to HistoryStore, while other modes save them to the
 			// file.
-			this.Results = LotteryHelper.smethod_70(AppState.list_11);
+			this.Results = LotteryHelper.CopyLines(AppState.list_11);
 			AppState.list_11.Clear();
 			// The queue is emptied before returning, so the same lines are not applied twice.
 			AppState.bool_17 = true;
@@ -516,7 +516,7 @@ internal class OpenCodeFetcher
             this.Platform.int_0 = 0;
             // The history dictionary is looked up with the whole formatted line, so a stored line
             // matches only when both issue and code are identical.
-            Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+            Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
             bool flag2 = true;
             foreach (OpenCodeData item in codeList)
             {
@@ -548,10 +548,10 @@ internal class OpenCodeFetcher
 
                 if (dictionary2.ContainsKey(text3))
                 {
-                    // The first known line ends the scan. Success then needs method_0 to be false
+                    // The first known line ends the scan. Success then needs IsStopped to be false
                     // or at least one new line collected before it. Clearing flag2 skips
                     // CheckResetNeeded, because history still overlaps.
-                    flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+                    flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
                     flag2 = false;
                     break;
                 }
@@ -607,7 +607,7 @@ internal class OpenCodeFetcher
         bool flag = false;
         try
         {
-            string pLoginResult = LotteryHelper.smethod_220("");
+            string pLoginResult = LotteryHelper.GetMachineName("");
 
             string lotteryCode = this.Context.LotteryCode;
             string openDataUrl = string.Empty;
@@ -629,10 +629,10 @@ internal class OpenCodeFetcher
             }
 
             HttpHelper.GetResponse(ref text, openDataUrl, "GET", string.Empty, openDataBaseUrl, timeoutValue);
-            // The response passes through smethod_201 only when a mapping was found.
+            // The response passes through DecodeOpenData only when a mapping was found.
             if (!string.IsNullOrEmpty(OpenCodeType))
             {
-                text = LotteryHelper.smethod_201(text, "FASHAO");
+                text = LotteryHelper.DecodeOpenData(text, "FASHAO");
             }
 
             // An empty body or '-1' ends paging, and '-1' also sets AppState.bool_7.
@@ -702,7 +702,7 @@ internal class OpenCodeFetcher
             string lotteryLine = this.Platform.GetLotteryLine(this.Lottery, false);
             string postData = string.Format("lotteryGameId={0}", lotteryId);
             HttpHelper.GetResponse(ref text, indexCode, "POST", postData, lotteryLine);			
-            string text2 = LotteryHelper.smethod_256(text, "\"OldIssues\":[", "]", 0);
+            string text2 = LotteryHelper.GetTextBetween(text, "\"OldIssues\":[", "]", 0);
             // Equivalent to: the response is empty, or the array text is empty, or
             // CheckBreakConnect reports a lost connection.
             if (!(!(text == "") && !(text2 == "")) || this.Platform.CheckBreakConnect(text))
@@ -711,18 +711,18 @@ internal class OpenCodeFetcher
 				return false;
 			}
 			this.Platform.int_0 = 0;
-			// Expect passes through smethod_301 exactly as each entry's issue does below, so both
+			// Expect passes through FormatExpect exactly as each entry's issue does below, so both
 			// use the same form.
-			this.Platform.Expect = LotteryHelper.smethod_256(text, "GameSerialNumber\":\"", "\"", 0);
-			this.Platform.Expect = LotteryHelper.smethod_301(this.Platform.Expect, this.Lottery);
+			this.Platform.Expect = LotteryHelper.GetTextBetween(text, "GameSerialNumber\":\"", "\"", 0);
+			this.Platform.Expect = LotteryHelper.FormatExpect(this.Platform.Expect, this.Lottery);
 			if (this.Platform.Prize == "")
 			{
-				string xb = LotteryHelper.smethod_256(text, "\"UserReturnPoint\":", ",", 0);
+				string xb = LotteryHelper.GetTextBetween(text, "\"UserReturnPoint\":", ",", 0);
 				// Prize = 1800 + UserReturnPoint × 20. For example, 6.5 gives 1930. A non-numeric
 				// value throws, and the outer catch swallows it.
 				this.Platform.Prize = (1800.0 + Convert.ToDouble(xb) * 2.0 * 10.0).ToString();
 			}
-			Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
 			bool flag2 = true;
 			// The array text ends with the last object's '}', so splitting on '},' leaves that
 			// whole object as the final element. The loop stops at Length - 1 and never processes
@@ -731,20 +731,20 @@ internal class OpenCodeFetcher
 			for (int i = 0; i < array.Length - 1; i++)
 			{
 				string value = array[i];
-				string text3 = LotteryHelper.smethod_256(value, "GameSerialNumber\":\"", "\"", 0);
-				text3 = LotteryHelper.smethod_301(text3, this.Lottery);
-				// The code passes through smethod_80 and smethod_306, then the PK10/飞艇 or 11选5
+				string text3 = LotteryHelper.GetTextBetween(value, "GameSerialNumber\":\"", "\"", 0);
+				text3 = LotteryHelper.FormatExpect(text3, this.Lottery);
+				// The code passes through NormalizeSeparators and FormatCode, then the PK10/飞艇 or 11选5
 				// transform. After that, IsValidCode checks its length against the lottery group.
-				string text4 = LotteryHelper.smethod_80(LotteryHelper.smethod_256(value, "GameWinningNumber\":\"", "\"", 0));
-				text4 = LotteryHelper.smethod_306(text4, this.Lottery);
+				string text4 = LotteryHelper.NormalizeSeparators(LotteryHelper.GetTextBetween(value, "GameWinningNumber\":\"", "\"", 0));
+				text4 = LotteryHelper.FormatCode(text4, this.Lottery);
 				if (this.Context.LotteryName.Contains("PK10") || this.Context.LotteryName.Contains("飞艇"))
 				{
-					text4 = LotteryHelper.smethod_313(text4);
+					text4 = LotteryHelper.FormatPK10Code(text4);
 				}
 
                 else if (this.Context.LotteryName.Contains("11选5"))
 				{
-					text4 = LotteryHelper.smethod_311(text4);
+					text4 = LotteryHelper.Format11X5Code(text4);
 				}
 				// Entries whose code fails IsValidCode are skipped without counting toward
 				// ScannedCount.
@@ -756,8 +756,8 @@ internal class OpenCodeFetcher
 					if (dictionary2.ContainsKey(text5))
 					{
 						// Same stop rule as the other fetchers: stop at the first stored line,
-						// succeed only if method_0 is false or something new was gathered.
-						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						// succeed only if IsStopped is false or something new was gathered.
+						flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
 						flag2 = false;
 						break;
 					}
@@ -818,7 +818,7 @@ internal class OpenCodeFetcher
 			HttpHelper.GetResponse(ref text, indexCode, "GET", string.Empty, indexLine);
 			// Here the slice ends at '}]', so the last object has no closing brace after
 			// splitting. The loop again leaves out that final element.
-			string issuesText = LotteryHelper.smethod_256(text, "\"OldIssues\":", "}]", 0);
+			string issuesText = LotteryHelper.GetTextBetween(text, "\"OldIssues\":", "}]", 0);
 			// The retry count is 3, or 100 in OpenData mode.
 			int retryCount = this.GetRetryCount(3);
 			if (!(!(text == "") && !(issuesText == "")) || this.Platform.CheckBreakConnect(text))
@@ -833,26 +833,26 @@ internal class OpenCodeFetcher
 			}
 			this.Platform.int_0 = 0;
 
-			this.Platform.Expect = LotteryHelper.smethod_256(text, "GameSerialNumber\":\"", "\"", 0);
-			this.Platform.Expect = LotteryHelper.smethod_301(this.Platform.Expect, this.Lottery);
+			this.Platform.Expect = LotteryHelper.GetTextBetween(text, "GameSerialNumber\":\"", "\"", 0);
+			this.Platform.Expect = LotteryHelper.FormatExpect(this.Platform.Expect, this.Lottery);
 			// The start index is that of '__RequestVerificationToken', so the first value="..."
 			// after that name is taken. If the name is absent, IndexOf returns -1.
-			this.Platform.Token = LotteryHelper.smethod_256(text, "value=\"", "\"", text.IndexOf("__RequestVerificationToken"));
-			Dictionary<string, string> history = LotteryHelper.smethod_319(this.Results);
+			this.Platform.Token = LotteryHelper.GetTextBetween(text, "value=\"", "\"", text.IndexOf("__RequestVerificationToken"));
+			Dictionary<string, string> history = LotteryHelper.ToLineDictionary(this.Results);
 			bool flag2 = true;
 			string[] issues = Strings.Split(issuesText, "},", -1, CompareMethod.Binary);
 			for (int i = 0; i < issues.Length - 1; i++)
 			{
 				string issueText = issues[i];
-				string issue = LotteryHelper.smethod_256(issueText, "GameSerialNumber\":\"", "\"", 0);
-				issue = LotteryHelper.smethod_301(issue, this.Lottery);
-				string code = LotteryHelper.smethod_80(LotteryHelper.smethod_256(issueText, "GameWinningNumber\":\"", "\"", 0));
-				code = LotteryHelper.smethod_306(code, this.Lottery);
-				// VR names use a different set of substrings for the smethod_313 transform, and
+				string issue = LotteryHelper.GetTextBetween(issueText, "GameSerialNumber\":\"", "\"", 0);
+				issue = LotteryHelper.FormatExpect(issue, this.Lottery);
+				string code = LotteryHelper.NormalizeSeparators(LotteryHelper.GetTextBetween(issueText, "GameWinningNumber\":\"", "\"", 0));
+				code = LotteryHelper.FormatCode(code, this.Lottery);
+				// VR names use a different set of substrings for the FormatPK10Code transform, and
 				// there is no 11选5 branch.
 				if (this.Context.LotteryName.Contains("PK10") || this.Context.LotteryName.Contains("赛车") || this.Context.LotteryName.Contains("游泳") || this.Context.LotteryName.Contains("快艇"))
 				{
-					code = LotteryHelper.smethod_313(code);
+					code = LotteryHelper.FormatPK10Code(code);
 				}
 				if (this.IsValidCode(code))
 				{
@@ -862,7 +862,7 @@ internal class OpenCodeFetcher
 					this.Context.ScannedCount++;
 					if (history.ContainsKey(issueLine))
 					{
-						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
 						flag2 = false;
 						break;
 					}
@@ -902,7 +902,7 @@ internal class OpenCodeFetcher
             string indexCode = this.Platform.GetIndexCode(this.Lottery);
             string indexLine = this.Platform.GetIndexLine();
 			HttpHelper.GetResponse(ref text, indexCode, "GET", string.Empty, indexLine);
-			string text2 = LotteryHelper.smethod_256(text, "\"OldIssues\":", "}]", 0);
+			string text2 = LotteryHelper.GetTextBetween(text, "\"OldIssues\":", "}]", 0);
             int retryCount = this.GetRetryCount(3);
             if (!(!(text == "") && !(text2 == "")) || this.Platform.CheckBreakConnect(text))
 			{
@@ -914,22 +914,22 @@ internal class OpenCodeFetcher
 			}
 			this.Platform.int_0 = 0;
 
-			this.Platform.Expect = LotteryHelper.smethod_256(text, "GameSerialNumber\":\"", "\"", 0);
-			this.Platform.Expect = LotteryHelper.smethod_301(this.Platform.Expect, this.Lottery);
-            this.Platform.Token = LotteryHelper.smethod_256(text, "value=\"", "\"", text.IndexOf("__RequestVerificationToken"));
-            Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			this.Platform.Expect = LotteryHelper.GetTextBetween(text, "GameSerialNumber\":\"", "\"", 0);
+			this.Platform.Expect = LotteryHelper.FormatExpect(this.Platform.Expect, this.Lottery);
+            this.Platform.Token = LotteryHelper.GetTextBetween(text, "value=\"", "\"", text.IndexOf("__RequestVerificationToken"));
+            Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
             bool flag2 = true;
 			string[] array = Strings.Split(text2, "},", -1, CompareMethod.Binary);
 			for (int i = 0; i < array.Length - 1; i++)
 			{
 				string value = array[i];
-				string text3 = LotteryHelper.smethod_256(value, "GameSerialNumber\":\"", "\"", 0);
-				text3 = LotteryHelper.smethod_301(text3, this.Lottery);
-				string text4 = LotteryHelper.smethod_80(LotteryHelper.smethod_256(value, "GameWinningNumber\":\"", "\"", 0));
-				text4 = LotteryHelper.smethod_306(text4, this.Lottery);
+				string text3 = LotteryHelper.GetTextBetween(value, "GameSerialNumber\":\"", "\"", 0);
+				text3 = LotteryHelper.FormatExpect(text3, this.Lottery);
+				string text4 = LotteryHelper.NormalizeSeparators(LotteryHelper.GetTextBetween(value, "GameWinningNumber\":\"", "\"", 0));
+				text4 = LotteryHelper.FormatCode(text4, this.Lottery);
 				if (this.Context.LotteryName.Contains("PK10") || this.Context.LotteryName.Contains("赛车") || this.Context.LotteryName.Contains("游泳") || this.Context.LotteryName.Contains("快艇"))
 				{
-					text4 = LotteryHelper.smethod_313(text4);
+					text4 = LotteryHelper.FormatPK10Code(text4);
 				}
 				if (this.IsValidCode(text4))
 				{
@@ -938,7 +938,7 @@ internal class OpenCodeFetcher
 					this.Context.ScannedCount++;
 					if (dictionary2.ContainsKey(text5))
 					{
-						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
 						flag2 = false;
 						break;
 					}
@@ -959,7 +959,7 @@ internal class OpenCodeFetcher
 	}
 
     /// <summary>
-    /// Like FetchLgzxResults, but issues are used as returned, without smethod_301. The whole body
+    /// Like FetchLgzxResults, but issues are used as returned, without FormatExpect. The whole body
     /// is also deserialized into GdylOpenCode. The next issue comes from OddsRestrict.SerialNumber
     /// rather than the first GameSerialNumber.
     /// </summary>
@@ -976,7 +976,7 @@ internal class OpenCodeFetcher
             string lotteryLine = this.Platform.GetLotteryLine(this.Lottery, false);
             string postData = string.Format("lotteryGameId={0}", lotteryId);
             HttpHelper.GetResponse(ref text, indexCode, "POST", postData, lotteryLine);
-            string jsonStr = LotteryHelper.smethod_256(text, "\"OldIssues\":[", "]", 0);
+            string jsonStr = LotteryHelper.GetTextBetween(text, "\"OldIssues\":[", "]", 0);
             if (!(!(text == "") && !(jsonStr == "")) || this.Platform.CheckBreakConnect(text))
 			{
 				// A lost session or empty reply re-logs in with 10 and returns before any parsing.
@@ -988,23 +988,23 @@ internal class OpenCodeFetcher
 			// Deserializing the full body comes after the string checks. Invalid JSON throws into
 			// the general catch before any lines are appended.
 			GdylOpenCode gdylOpenCode = JsonConvert.DeserializeObject<GdylOpenCode>(text);
-			Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
 			bool flag3 = true;
 			// As in FetchLgzxResults, the final split element is left out by the loop bound.
 			string[] array = Strings.Split(jsonStr, "},", -1, CompareMethod.Binary);
 			for (int i = 0; i < array.Length - 1; i++)
 			{
 				string value = array[i];
-				string text2 = LotteryHelper.smethod_256(value, "GameSerialNumber\":\"", "\"", 0);
-				string text3 = LotteryHelper.smethod_80(LotteryHelper.smethod_256(value, "GameWinningNumber\":\"", "\"", 0));
-				text3 = LotteryHelper.smethod_306(text3, this.Lottery);
+				string text2 = LotteryHelper.GetTextBetween(value, "GameSerialNumber\":\"", "\"", 0);
+				string text3 = LotteryHelper.NormalizeSeparators(LotteryHelper.GetTextBetween(value, "GameWinningNumber\":\"", "\"", 0));
+				text3 = LotteryHelper.FormatCode(text3, this.Lottery);
 				if (this.Context.LotteryName.Contains("PK10") || this.Context.LotteryName.Contains("飞艇"))
 				{
-					text3 = LotteryHelper.smethod_313(text3);
+					text3 = LotteryHelper.FormatPK10Code(text3);
 				}
 				else if (this.Context.LotteryName.Contains("11选5"))
 				{
-					text3 = LotteryHelper.smethod_311(text3);
+					text3 = LotteryHelper.Format11X5Code(text3);
 				}
 				if (this.IsValidCode(text3))
 				{
@@ -1013,7 +1013,7 @@ internal class OpenCodeFetcher
 					this.Context.ScannedCount++;
 					if (dictionary2.ContainsKey(text4))
 					{
-						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
 						flag3 = false;
 						break;
 					}
@@ -1071,7 +1071,7 @@ internal class OpenCodeFetcher
 	/// <summary>
 	/// POSTs a small JSON body with the lottery id and reads the entries of the data array. 'n'
 	/// holds the issue and 'o' the code. Issues pass through Platform.GetAppExpect and then
-	/// smethod_301.
+	/// FormatExpect.
 	/// </summary>
 	private bool FetchSundResults(int lotteryId)
 	{
@@ -1088,7 +1088,7 @@ internal class OpenCodeFetcher
 			// placeholders. For example, id 7 formats to ("data":7) and becomes {"data":7}.
 			string postData = string.Format("(\"data\":{0})", lotteryId).Replace("(", "{").Replace(")", "}");
 			HttpHelper.GetResponse1(ref text, indexCode, "POST", postData, indexLine);
-			string text2 = LotteryHelper.smethod_256(text, "\"data\":[{", "}]", 0);
+			string text2 = LotteryHelper.GetTextBetween(text, "\"data\":[{", "}]", 0);
             int retryCount = this.GetRetryCount(3);
             // Re-login is attempted only when ShouldRelogin allows; the method returns false
             // either way.
@@ -1102,7 +1102,7 @@ internal class OpenCodeFetcher
 			}
 			this.Platform.int_0 = 0;
 
-			Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
 			bool flag2 = true;
 			// Splitting on '},{' leaves no extra tail element, so every entry is processed and the
 			// loop runs to Length.
@@ -1110,18 +1110,18 @@ internal class OpenCodeFetcher
 			for (int i = 0; i < array.Length; i++)
 			{
 				string value = array[i];
-				string text3 = LotteryHelper.smethod_256(value, "\"n\":\"", "\"", 0);
+				string text3 = LotteryHelper.GetTextBetween(value, "\"n\":\"", "\"", 0);
 				text3 = this.Platform.GetAppExpect(this.Lottery, text3);
-				text3 = LotteryHelper.smethod_301(text3, this.Lottery);
-				string text4 = LotteryHelper.smethod_256(value, "\"o\":\"", "\"", 0);
-				// 11选5 codes skip smethod_306, and PK10/飞艇 codes also pass through smethod_313.
+				text3 = LotteryHelper.FormatExpect(text3, this.Lottery);
+				string text4 = LotteryHelper.GetTextBetween(value, "\"o\":\"", "\"", 0);
+				// 11选5 codes skip FormatCode, and PK10/飞艇 codes also pass through FormatPK10Code.
 				if (!this.Context.LotteryName.Contains("11选5"))
 				{
-					text4 = LotteryHelper.smethod_306(text4, this.Lottery);
+					text4 = LotteryHelper.FormatCode(text4, this.Lottery);
 				}
 				if (this.Context.LotteryName.Contains("PK10") || this.Context.LotteryName.Contains("飞艇"))
 				{
-					text4 = LotteryHelper.smethod_313(text4);
+					text4 = LotteryHelper.FormatPK10Code(text4);
 				}
 				if (this.IsValidCode(text4))
 				{
@@ -1130,7 +1130,7 @@ internal class OpenCodeFetcher
 					this.Context.ScannedCount++;
 					if (dictionary2.ContainsKey(text5))
 					{
-						flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+						flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
 						flag2 = false;
 						break;
 					}
@@ -1189,7 +1189,7 @@ internal class OpenCodeFetcher
             // it does to parentheses does not touch the argument lists.
             postData = this.Platform.ReplacePostdataChar(postData).Replace("[", "(").Replace("]", ")");
             HttpHelper.GetResponse1(ref text, indexCode, "POST", postData, indexLine);
-            string text2 = LotteryHelper.smethod_256(text, "\"lottery_result_history\":[{", "}]", 0);
+            string text2 = LotteryHelper.GetTextBetween(text, "\"lottery_result_history\":[{", "}]", 0);
             // A set Platform.bool_0 also forces a re-login, here with retry count 3.
             if (!(!(text == "") && !(text2 == "") && !this.Platform.CheckBreakConnect(text)) || this.Platform.bool_0)
             {
@@ -1202,7 +1202,7 @@ internal class OpenCodeFetcher
             // returns false.
             Models.FbaoOpenCode fbaoOpenCode = JsonConvert.DeserializeObject<Models.FbaoOpenCode>(text);
             string nowCycleValue = fbaoOpenCode.data.LotteryGame.lottery_cycle_now.now_cycle_value;
-            Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+            Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
             bool flag2 = true;
             foreach (Models.lottery_result_history item in fbaoOpenCode.data.LotteryGame.lottery_result_history)
             {
@@ -1246,7 +1246,7 @@ internal class OpenCodeFetcher
                 text5 = this.FormatIssueLine(text5);
                 if (dictionary2.ContainsKey(text5))
                 {
-                    flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+                    flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
                     flag2 = false;
                     break;
                 }
@@ -1372,7 +1372,7 @@ internal class OpenCodeFetcher
             // Holds now_cycle, which supplies the next Expect and ExpectID below.
             var lastCycle = currentCycle.data.lottery_detail.now_cycle;
 
-            Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+            Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
             bool flag2 = true;
 
             foreach (Models.CgOpenCodeDrawResultHistory item in cycleHistory.data.lottery_detail.draw_result_history)
@@ -1407,7 +1407,7 @@ internal class OpenCodeFetcher
                 // Stop at the first stored line, as in the other fetchers.
                 if (dictionary2.ContainsKey(text2))
                 {
-                    flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+                    flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
                     flag2 = false;
                     break;
                 }
@@ -1492,7 +1492,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, loginResult, 10);
                 return false;
             }
-			Dictionary<string, string> historyOpencodeDic = LotteryHelper.smethod_319(this.Results);
+			Dictionary<string, string> historyOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
 			bool isAllExpect = true;
             // Key for PrizeStorage: PTID and lottery joined by '_'.
             string ksKey1 = string.Format("{0}_{1}", AppState.scaccountData_0.PTID, Lottery);
@@ -1598,7 +1598,7 @@ internal class OpenCodeFetcher
                 // CheckResetNeeded from running.
                 if (historyOpencodeDic.ContainsKey(singleOpencode))
                 {
-                    flag = (!this.stopChecker.method_0() || pAddData.Count > 0);
+                    flag = (!this.stopChecker.IsStopped() || pAddData.Count > 0);
                     isAllExpect = false;
                     break;
                 }
@@ -1659,7 +1659,7 @@ internal class OpenCodeFetcher
             string lotteryLine = this.Platform.GetLotteryLine(this.Lottery, false);
             string postData = "{\"OldIssueLength\":20}";
             HttpHelper.GetResponse(ref text, indexCode, "POST", postData, lotteryLine);
-            string text2 = LotteryHelper.smethod_256(text, "\"OldIssues\":[", "]", 0);
+            string text2 = LotteryHelper.GetTextBetween(text, "\"OldIssues\":[", "]", 0);
             if (!(!(text == "") && !(text2 == "")) || this.Platform.CheckBreakConnect(text))
 			{
 				// Same lost-session rule as the other string-checked fetchers, retry count 10.
@@ -1669,7 +1669,7 @@ internal class OpenCodeFetcher
 			this.Platform.int_0 = 0;
 
 			XhuiOpenCode xhuiOpenCode = JsonConvert.DeserializeObject<XhuiOpenCode>(text);
-			Dictionary<string, string> dictionary2 = LotteryHelper.smethod_319(this.Results);
+			Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
 			bool flag2 = true;
 			foreach (OldIssue item in xhuiOpenCode.OldIssues)
 			{
@@ -1697,7 +1697,7 @@ internal class OpenCodeFetcher
 				text4 = this.FormatIssueLine(text4);
 				if (dictionary2.ContainsKey(text4))
 				{
-					flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+					flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
 					flag2 = false;
 					break;
 				}
@@ -1774,7 +1774,7 @@ internal class OpenCodeFetcher
 	/// Decides whether a fetch that never met stored history means the history is stale. With
 	/// RequiredCount 0 nothing happens. Otherwise history is cleared and resetDone forced true when
 	/// at least RequiredCount lines are new. It is also cleared when exactly one line is new and
-	/// its issue differs from smethod_285 of the latest stored issue. One new line with a matching
+	/// its issue differs from GetNextIssue of the latest stored issue. One new line with a matching
 	/// issue only sets resetDone.
 	/// </summary>
 	private bool CheckResetNeeded(Dictionary<string, string> pAddData, ref bool resetDone)
@@ -1787,9 +1787,9 @@ internal class OpenCodeFetcher
 			bool flag2 = false;
 			if (pAddData.Count == 1)
 			{
-				// With exactly one entry, smethod_187 yields a one-element list, and the issue is
+				// With exactly one entry, GetKeys yields a one-element list, and the issue is
 				// the text before its tab.
-				List<string> list = LotteryHelper.smethod_187<string>(pAddData);
+				List<string> list = LotteryHelper.GetKeys<string>(pAddData);
 				string text = list[0].Split(new char[]
 				{
 					'\t'
@@ -1797,7 +1797,7 @@ internal class OpenCodeFetcher
 				// The comparison uses the stored newest issue. This relies on Results still being
 				// newest first from the last FetchAndSave.
 				string text2 = this.GetLatestIssue();
-				if (LotteryHelper.smethod_285(text2, "") != text)
+				if (LotteryHelper.GetNextIssue(text2, "") != text)
 				{
 					flag2 = true;
 				}
@@ -1820,7 +1820,7 @@ internal class OpenCodeFetcher
 	}
 
 	/// <summary>
-	/// Validates codes only by length, per group from smethod_321: 5 for GPSSC (smethod_182 must
+	/// Validates codes only by length, per group from GetLotteryGroup: 5 for GPSSC (IsDigits must
 	/// also accept it), 14 for GP11X5, 20 for GPPK10, 3 for GP3D. Any other group is rejected, so
 	/// the fetchers that call this store nothing for other groups. For example, '01,02,03,04,05' is
 	/// 14 characters.
@@ -1828,10 +1828,10 @@ internal class OpenCodeFetcher
 	private bool IsValidCode(string code)
 	{
 		int length = code.Length;
-		switch (LotteryHelper.smethod_321(this.Context.LotteryName, this.Context.LotteryCode))
+		switch (LotteryHelper.GetLotteryGroup(this.Context.LotteryName, this.Context.LotteryCode))
 		{
 		case IntelligentPlanning.ConfigurationStatus.LotteryGroup.GPSSC:
-			return length == 5 && LotteryHelper.smethod_182(code);
+			return length == 5 && LotteryHelper.IsDigits(code);
 		case IntelligentPlanning.ConfigurationStatus.LotteryGroup.GP11X5:
 			return length == 14;
 		case IntelligentPlanning.ConfigurationStatus.LotteryGroup.GPPK10:
@@ -1903,7 +1903,7 @@ internal class OpenCodeFetcher
 	}
 
 	/// <summary>
-	/// OpenData mode only: takes the issue of Results[0] and stores smethod_285 of it. For PK10 the
+	/// OpenData mode only: takes the issue of Results[0] and stores GetNextIssue of it. For PK10 the
 	/// date prefix is dropped first by taking the part after the first space. Any error, such as a
 	/// PK10 line without a space, is swallowed and leaves LastIssue unchanged.
 	/// </summary>
@@ -1924,7 +1924,7 @@ internal class OpenCodeFetcher
                     string[] period = text2.Split(' ');
                     text2 = period[1];
                 }
-                this.LastIssue = LotteryHelper.smethod_285(text2, this.Context.LotteryCode);
+                this.LastIssue = LotteryHelper.GetNextIssue(text2, this.Context.LotteryCode);
             }
 		}
 		catch
@@ -1934,7 +1934,7 @@ internal class OpenCodeFetcher
 
 	/// <summary>
 	/// GETs the history as JSON, a content list with numero and winNo, and re-logs in on a 417
-	/// status. Expect is set from the first entry's numero through smethod_285 on every successful
+	/// status. Expect is set from the first entry's numero through GetNextIssue on every successful
 	/// parse, even when nothing new was found.
 	/// </summary>
 	private bool tmyl_opencode(int lotteryId)
@@ -1956,7 +1956,7 @@ internal class OpenCodeFetcher
             this.Platform.int_0 = 0;
 
             TmylOpenCodeHistory tmylOpenCodeHistory = JsonConvert.DeserializeObject<TmylOpenCodeHistory>(text);
-            Dictionary<string, string> singleOpencodeDic = LotteryHelper.smethod_319(this.Results);
+            Dictionary<string, string> singleOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
             bool isExpectChanged = true;
             foreach (TmylOpenCode item in tmylOpenCodeHistory.content)
             {
@@ -1981,7 +1981,7 @@ internal class OpenCodeFetcher
                 singleOpencode = this.FormatIssueLine(singleOpencode);
                 if (singleOpencodeDic.ContainsKey(singleOpencode))
                 {
-                    flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+                    flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
                     isExpectChanged = false;
                     break;
                 }
@@ -1994,7 +1994,7 @@ internal class OpenCodeFetcher
             // An empty content list makes FirstOrDefault return null; the member access then
             // throws into the general catch, and the result is false.
             var expect = tmylOpenCodeHistory.content.FirstOrDefault().numero;
-            this.Platform.Expect = LotteryHelper.smethod_285(expect, "");
+            this.Platform.Expect = LotteryHelper.GetNextIssue(expect, "");
             if (isExpectChanged)
             {
                 this.CheckResetNeeded(dictionary, ref flag);
@@ -2045,7 +2045,7 @@ internal class OpenCodeFetcher
             this.Platform.int_0 = 0;
 
             Tm3ResponseBase<List<Tm3OpenCodeData>> tm3LotteryResponse = JsonConvert.DeserializeObject<Tm3ResponseBase<List<Tm3OpenCodeData>>>(text);
-            Dictionary<string, string> singleOpencodeDic = LotteryHelper.smethod_319(this.Results);
+            Dictionary<string, string> singleOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
             bool isExpectChanged = true;
             foreach (Tm3OpenCodeData item in tm3LotteryResponse.data)
             {
@@ -2061,7 +2061,7 @@ internal class OpenCodeFetcher
 
                 if (singleOpencodeDic.ContainsKey(singleOpencode))
                 {
-                    flag = (!this.stopChecker.method_0() || dictionary.Count > 0);
+                    flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
                     isExpectChanged = false;
                     break;
                 }
@@ -2073,7 +2073,7 @@ internal class OpenCodeFetcher
             }
             // As in tmyl_opencode, an empty data list throws here and the result is false.
             var expect = tm3LotteryResponse.data.FirstOrDefault().issue;
-            this.Platform.Expect = LotteryHelper.smethod_285(expect, "");
+            this.Platform.Expect = LotteryHelper.GetNextIssue(expect, "");
             if (isExpectChanged)
             {
                 this.CheckResetNeeded(dictionary, ref flag);
@@ -2134,7 +2134,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, loginResult, 10);
                 return false;
             }
-            Dictionary<string, string> historyOpencodeDic = LotteryHelper.smethod_319(this.Results);
+            Dictionary<string, string> historyOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
             bool isAllExpect = true;
             foreach (var item in cycleHistory.data.OrderByDescending(t => t.bet_no))
             {
@@ -2155,7 +2155,7 @@ internal class OpenCodeFetcher
                 {
                     // Stop at the first stored line; isAllExpect = false then keeps
                     // CheckResetNeeded from running.
-                    haveCrawlCycle = (!this.stopChecker.method_0() || crawlExpectDic.Count > 0);
+                    haveCrawlCycle = (!this.stopChecker.IsStopped() || crawlExpectDic.Count > 0);
                     isAllExpect = false;
                     break;
                 }
@@ -2275,7 +2275,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, loginResult, 10);
                 return false;
             }
-            Dictionary<string, string> historyOpencodeDic = LotteryHelper.smethod_319(this.Results);
+            Dictionary<string, string> historyOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
             bool isAllExpect = true;
             // Whether the two-digit-year style applies is decided once, from the first item's
             // lotteryID, and used for every item.
@@ -2326,7 +2326,7 @@ internal class OpenCodeFetcher
 
                 if (historyOpencodeDic.ContainsKey(singleOpencode))
                 {
-                    haveCrawlCycle = (!this.stopChecker.method_0() || singleOpencodeDic.Count > 0);
+                    haveCrawlCycle = (!this.stopChecker.IsStopped() || singleOpencodeDic.Count > 0);
                     isAllExpect = false;
                     break;
                 }
@@ -2407,7 +2407,7 @@ internal class OpenCodeFetcher
 			// The raw body is decoded by V6Helper before use, not read directly as JSON.
 			var cycleHistory = Utility.V6Helper.DecodeResult<Models.V6YL.V6IssueResult>(loginResult);
 
-			Dictionary<string, string> historyOpencodeDic = LotteryHelper.smethod_319(this.Results);
+			Dictionary<string, string> historyOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
 			bool isAllExpect = true;
 			foreach (var item in cycleHistory.data.OrderByDescending(t => t.id))
             {
@@ -2425,7 +2425,7 @@ internal class OpenCodeFetcher
 				// only when nothing new was found.
 				if (!Results.Contains(singleOpencode))
 				{
-					haveCrawlCycle = (!this.stopChecker.method_0() || singleOpencodeDic.Count > 0);
+					haveCrawlCycle = (!this.stopChecker.IsStopped() || singleOpencodeDic.Count > 0);
 					isAllExpect = false;
 					if (singleOpencodeDic.Count > 20)
 						break;
@@ -2491,7 +2491,7 @@ internal class OpenCodeFetcher
                     Results.Insert(0, openCode);
                     // The file is always written here, even in OpenData mode where FetchAndSave
                     // uses HistoryStore.
-                    LotteryHelper.smethod_47(this.Context.DataFilePath, this.Results);
+                    LotteryHelper.WriteLines(this.Context.DataFilePath, this.Results);
                     UiHost.form_0.Invoke(AppState.refreshListDelegate_0, new object[]{Results, Lottery, ResultCount});
                 }
             }

@@ -33,7 +33,7 @@ namespace IntelligentPlanning
             HttpHelper.CgUrl = settings["CgUrl"];
             if (AppState.appType_0 == ConfigurationStatus.AppType.OpenData)
             {
-                AppState.dictionary_9[AppState.ptbase_0.PTName] = LotteryHelper.smethod_300(lottery);
+                AppState.dictionary_9[AppState.ptbase_0.PTName] = LotteryHelper.GetLotteryCode(lottery);
             }
             AppState.ptbase_0.LoginMain();
 
@@ -54,7 +54,7 @@ namespace IntelligentPlanning
                 form.RefreshList(fetcher.Results, lottery, fetcher.ResultCount);
                 new Thread(() =>
                 {
-                    while (!stopChecker.method_0())
+                    while (!stopChecker.IsStopped())
                     {
                         fetcher.PublishResults();
                         Thread.Sleep(interval);

@@ -13,7 +13,7 @@ namespace IntelligentPlanning
             this.stopped = true;
         }
 
-        public bool method_0()
+        public bool IsStopped()
         {
             return this.stopped;
         }

@@ -49,7 +49,7 @@ public class HistoryTests : TestBase
         OpenCodeFetcher fetcher = Fetcher(AppState.tmyl, LotteryType.CQSSC);
         Assert.True(fetcher.FetchAndSave());
         Assert.Equal(SscLines(1, 4), fetcher.Results);
-        Assert.Equal(4, HistoryStore.smethod_10("CQSSC"));
+        Assert.Equal(4, HistoryStore.GetCount("CQSSC"));
         Assert.Equal(Issue(5), fetcher.LastIssue);
         Assert.Equal(4, fetcher.ResultCount);
     }
@@ -64,7 +64,7 @@ public class HistoryTests : TestBase
         Draws(LotteryType.CQSSC, SscDraws(1, 15));
         OpenCodeFetcher fetcher = Fetcher(AppState.fbao_0, LotteryType.CQSSC, requiredCount: 1);
         Assert.True(fetcher.FetchAndSave());
-        Assert.Equal(15, HistoryStore.smethod_10("CQSSC"));
+        Assert.Equal(15, HistoryStore.GetCount("CQSSC"));
         Assert.Equal(SscLines(6, 15), fetcher.Results);
     }
 

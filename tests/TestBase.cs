@@ -24,7 +24,7 @@ public abstract class TestBase
 
     protected TestBase()
     {
-        foreach (string dir in new[] { LotteryHelper.smethod_59(), DrawsDir }.Where(Directory.Exists))
+        foreach (string dir in new[] { LotteryHelper.GetDataDirectory(), DrawsDir }.Where(Directory.Exists))
         {
             foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
             {
@@ -118,8 +118,8 @@ public abstract class TestBase
 
     protected static string HistoryFile(LotteryType lottery)
     {
-        Directory.CreateDirectory(LotteryHelper.smethod_59());
-        return LotteryHelper.smethod_59() + lottery + ".txt";
+        Directory.CreateDirectory(LotteryHelper.GetDataDirectory());
+        return LotteryHelper.GetDataDirectory() + lottery + ".txt";
     }
 
     protected static List<string> Shown()
