@@ -23,38 +23,38 @@ namespace IntelligentPlanning
     /// </summary>
     public static class AppState
     {
-        public static ConfigurationStatus.AppType appType_0 = ConfigurationStatus.AppType.Normal;
-        public static ConfigurationStatus configurationStatus_0;
-        public static SCAccountData scaccountData_0 = new SCAccountData();
-        public static RefreshListDelegate refreshListDelegate_0;
-        public static PTBase ptbase_0;
+        public static ConfigurationStatus.AppType AppType = ConfigurationStatus.AppType.Normal;
+        public static ConfigurationStatus Configuration;
+        public static SCAccountData AccountData = new SCAccountData();
+        public static RefreshListDelegate RefreshList;
+        public static PTBase Platform;
         /// <summary>The program's fetcher, which pushed draws are handed to.</summary>
-        internal static OpenCodeFetcher openCodeFetcher_0;
+        internal static OpenCodeFetcher Fetcher;
 
         /// <summary>Draw lines queued by the main window; they replace the history on the next refresh.</summary>
-        public static List<string> list_11 = new List<string>();
+        public static List<string> ImportedLines = new List<string>();
         /// <summary>PK10 issue to the date it was drawn on.</summary>
-        public static Dictionary<string, string> dictionary_6 = new Dictionary<string, string>();
+        public static Dictionary<string, string> PK10IssueDates = new Dictionary<string, string>();
         /// <summary>OpenData mode: platform PTName to the lottery code that re-logs in on it.</summary>
-        public static Dictionary<string, string> dictionary_9 = new Dictionary<string, string>();
+        public static Dictionary<string, string> LoginLotteryCodes = new Dictionary<string, string>();
         /// <summary>Timeout in milliseconds of the open-data downloads after the full download.</summary>
-        public static int int_7 = 10000;
+        public static int OpenDataTimeout = 10000;
         /// <summary>Set when the open-data service answers -1.</summary>
-        public static bool bool_7;
+        public static bool OpenDataEnded;
         /// <summary>A full open-data download is asked for.</summary>
-        public static bool bool_15;
+        public static bool FullDownloadRequested;
         /// <summary>The full open-data download has run.</summary>
-        public static bool bool_16;
+        public static bool FullDownloadDone;
         /// <summary>Queued lines have replaced the history.</summary>
-        public static bool bool_17;
+        public static bool ImportApplied;
 
-        public static PTBase gdyl_0 = new PTBase("GDYL", "/OldIssues/{0}");
-        public static PTBase lgzx_0 = new PTBase("LGZX", "/OldIssues/{0}");
-        public static PTBase sund_0 = new PTBase("SUND", "/sund/{0}");
+        public static PTBase gdyl = new PTBase("GDYL", "/OldIssues/{0}");
+        public static PTBase lgzx = new PTBase("LGZX", "/OldIssues/{0}");
+        public static PTBase sund = new PTBase("SUND", "/sund/{0}");
         public static PTBase hryl = new PTBase("HRYL", "/api/v1/lotteries/ids={0}/history");
         public static PTBase hryl2 = new PTBase("HRYL2", "/api/v1/lotteries/ids={0}/history");
         public static PTBase xoyl = new PTBase("XOYL", "/api/v1/lotteries/ids={0}/history");
-        public static PTBase fbao_0 = new PTBase("FBAO", "/fbao/graphql");
+        public static PTBase fbao = new PTBase("FBAO", "/fbao/graphql");
         public static PTBase shyl = new PTBase("SHYL", "/fbao/graphql");
         public static PTBase wtyl = new PTBase("WTYL", "/fbao/graphql");
         public static PTBase sjyl = new PTBase("SJYL", "/fbao/graphql");
@@ -65,7 +65,7 @@ namespace IntelligentPlanning
         public static PTBase ndyl = new PTBase("NDYL", "/fbao/graphql");
         public static PTBase hsyl = new PTBase("HSYL", "/fbao/graphql");
         public static PTBase ydyl = new PTBase("YDYL", "/fbao/graphql");
-        public static PTBase qiyi_0 = new PTBase("QIYI", "/xhui/{0}");
+        public static PTBase qiyi = new PTBase("QIYI", "/xhui/{0}");
         public static DDYL ddyl = new DDYL("DDYL", "/xhui/{0}");
         public static PTBase tmyl = new PTBase("TMYL", "/tmyl/{0}");
         public static PTBase llyl = new PTBase("LLYL", "/tmyl/{0}");

@@ -45,7 +45,7 @@ namespace IntelligentPlanning
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    AppState.list_11.AddRange(LotteryHelper.ReadLines(dialog.FileName));
+                    AppState.ImportedLines.AddRange(LotteryHelper.ReadLines(dialog.FileName));
                 }
             }
         }

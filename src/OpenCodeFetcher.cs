@@ -128,7 +128,7 @@ internal class OpenCodeFetcher
     /// </summary>
     public static string GetOpenDataBaseUrl()
 	{
-		return AppState.scaccountData_0.Configuration.OpenDataUrl;
+		return AppState.AccountData.Configuration.OpenDataUrl;
 	}
 
 	/// <summary>
@@ -158,7 +158,7 @@ internal class OpenCodeFetcher
 		{
 			Directory.CreateDirectory(this.Context.DataDirectory);
 		}
-		if (AppState.appType_0 == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
+		if (AppState.AppType == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
         {
             // The code treats -1 from GetCount as 'nothing stored for this code yet', which
             // selects the import branch below.
@@ -207,7 +207,7 @@ internal class OpenCodeFetcher
 		{
 			// Invoke runs the delegate on the form's UI thread and blocks this thread until the
 			// delegate returns. The form receives the live Results list, not a copy made here.
-			UiHost.form_0.Invoke(AppState.refreshListDelegate_0, new object[]
+			UiHost.MainForm.Invoke(AppState.RefreshList, new object[]
 			{
 				this.Results,
 				this.Lottery,
@@ -246,7 +246,7 @@ internal class OpenCodeFetcher
 				}
 				// Must follow the sort so that Results[0] is the newest line.
 				this.UpdateLastIssue();
-				if (AppState.appType_0 == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
+				if (AppState.AppType == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
                 {
 					// Only newly appended lines go to the store. Results is then reloaded through
 					// GetLatest with 10, replacing the trimmed list.
@@ -273,22 +273,22 @@ internal class OpenCodeFetcher
 	}
 
 	/// <summary>
-	/// Returns true when the chosen source reports success. Lines queued in AppState.list_11 take
+	/// Returns true when the chosen source reports success. Lines queued in AppState.ImportedLines take
 	/// priority over any network request. Otherwise, with a logged-in platform, the platform
 	/// instance selects the fetcher. Without a login, non-OpenData apps return true without
 	/// fetching and OpenData apps return false.
 	/// </summary>
 	public bool FetchResults()
 	{
-		if (AppState.list_11.Count > 0)
+		if (AppState.ImportedLines.Count > 0)
 		{
 			// The queued lines replace Results wholesale. NewResults stays empty, so in OpenData
 			// mode these lines are not written to HistoryStore, while other modes save them to the
 			// file.
-			this.Results = LotteryHelper.CopyLines(AppState.list_11);
-			AppState.list_11.Clear();
+			this.Results = LotteryHelper.CopyLines(AppState.ImportedLines);
+			AppState.ImportedLines.Clear();
 			// The queue is emptied before returning, so the same lines are not applied twice.
-			AppState.bool_17 = true;
+			AppState.ImportApplied = true;
 			return true;
 		}
 		else
@@ -308,7 +308,7 @@ internal class OpenCodeFetcher
 
                 // Lottery names containing '涨跌' try CgCrawl first. On failure, control falls
                 // through to the platform checks below instead of returning false.
-                if (AppState.configurationStatus_0.Lottery.Name.Contains("涨跌"))
+                if (AppState.Configuration.Lottery.Name.Contains("涨跌"))
                 {
                     if (CgCrawl()) return true;
                 }
@@ -317,13 +317,13 @@ internal class OpenCodeFetcher
                 // rest of this else-if chain is skipped and the method returns false, so
                 // dzyl_opencode below is reached for these platforms only with other lottery
                 // groups.
-                if (AppState.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.UpDown && 
+                if (AppState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.UpDown && 
                     (this.Platform == AppState.ztyl || this.Platform == AppState.xbyl || this.Platform == AppState.xlyl
                     || this.Platform == AppState.ltyl))
                 {
                     if (ZtCgCrawl()) return true;
                 }
-                else if (this.Platform == AppState.gdyl_0)
+                else if (this.Platform == AppState.gdyl)
                 {
 					// VR lotteries on this platform use a separate fetcher that performs its own
 					// VR login first.
@@ -342,7 +342,7 @@ internal class OpenCodeFetcher
                         }
                     }
                 }
-                else if (this.Platform == AppState.sund_0)
+                else if (this.Platform == AppState.sund)
 				{
 				// Its result decides this branch; a failure falls through to the final false.
 				if (this.FetchSundResults(lotteryId))
@@ -360,7 +360,7 @@ internal class OpenCodeFetcher
                         return true;
                     }
                 }
-				else if (this.Platform == AppState.fbao_0 ||
+				else if (this.Platform == AppState.fbao ||
 					this.Platform == AppState.shyl ||
 					this.Platform == AppState.wtyl ||
 					this.Platform == AppState.sjyl ||
@@ -372,18 +372,18 @@ internal class OpenCodeFetcher
 					this.Platform == AppState.hsyl ||
 					this.Platform == AppState.ydyl)
                 {
-					// bool_15 requests a full open-data download before the normal fetch.
+					// A set FullDownloadRequested runs a full open-data download before the normal fetch.
 					// GetOpenData is called every second while it reports that pages remain. Then
-					// bool_16 switches later downloads to the configured timeout, the paging state
+					// FullDownloadDone switches later downloads to the configured timeout, the paging state
 					// is reset, and Results is cleared before FetchFbaoResults runs.
-					if (AppState.bool_15)
+					if (AppState.FullDownloadRequested)
 					{
                         while (GetOpenData(GetOpenDataBaseUrl(), GetOpenDataApiUrl()))
                         {
                             Thread.Sleep(1000);
                         }
-						AppState.bool_15 = false;
-						AppState.bool_16 = true;
+						AppState.FullDownloadRequested = false;
+						AppState.FullDownloadDone = true;
                         this.DownLoadCount = 1;
                         this.DownLoadTotal = 2000;
 						Results.Clear();
@@ -393,7 +393,7 @@ internal class OpenCodeFetcher
 						return true;
 					}
 				}
-                else if (this.Platform is DDYL || this.Platform == AppState.qiyi_0)
+                else if (this.Platform is DDYL || this.Platform == AppState.qiyi)
                 {
                     // DDYL is matched by type, so any DDYL instance takes this branch, not just
                     // one shared instance.
@@ -402,7 +402,7 @@ internal class OpenCodeFetcher
                         return true;
                     }
                 }
-                else if (this.Platform == AppState.lgzx_0)
+                else if (this.Platform == AppState.lgzx)
                 {
 					if (this.Platform.CheckLotteryIsVR(this.Lottery))
 					{
@@ -445,7 +445,7 @@ internal class OpenCodeFetcher
                 }
 				
             }
-			else if (!(AppState.appType_0 == IntelligentPlanning.ConfigurationStatus.AppType.OpenData))
+			else if (!(AppState.AppType == IntelligentPlanning.ConfigurationStatus.AppType.OpenData))
 			{
 				return true;
 			}
@@ -536,7 +536,7 @@ internal class OpenCodeFetcher
 
                 if (this.Context.LotteryName.Contains("PK10") ||
                     this.Context.LotteryName.Contains("飞艇") ||
-                    AppState.configurationStatus_0.Lottery.Group == IntelligentPlanning.ConfigurationStatus.LotteryGroup.PK6)
+                    AppState.Configuration.Lottery.Group == IntelligentPlanning.ConfigurationStatus.LotteryGroup.PK6)
                 {
                     text2 = item.opencode;
                 }
@@ -612,7 +612,7 @@ internal class OpenCodeFetcher
             string lotteryCode = this.Context.LotteryCode;
             string openDataUrl = string.Empty;
             string OpenCodeType = string.Empty;
-            if (AppState.scaccountData_0.Configuration.LotteryMapping.TryGetValue(lotteryCode, out OpenCodeType))
+            if (AppState.AccountData.Configuration.LotteryMapping.TryGetValue(lotteryCode, out OpenCodeType))
             {
                 // The path is type, then DownLoadTotal, then DownLoadCount. For example, type T on
                 // the first call gives '/api/opencode/T/2000/1' after the OpenCodeUrl base.
@@ -621,11 +621,11 @@ internal class OpenCodeFetcher
 
             string text = "";
             int timeoutValue = 10000;
-            // After a full download has finished once, bool_16 replaces the default 10000 timeout
-            // with AppState.int_7.
-            if (AppState.bool_16)
+            // After a full download has finished once, FullDownloadDone replaces the default 10000 timeout
+            // with AppState.OpenDataTimeout.
+            if (AppState.FullDownloadDone)
             {
-                timeoutValue = AppState.int_7;
+                timeoutValue = AppState.OpenDataTimeout;
             }
 
             HttpHelper.GetResponse(ref text, openDataUrl, "GET", string.Empty, openDataBaseUrl, timeoutValue);
@@ -635,12 +635,12 @@ internal class OpenCodeFetcher
                 text = LotteryHelper.DecodeOpenData(text, "FASHAO");
             }
 
-            // An empty body or '-1' ends paging, and '-1' also sets AppState.bool_7.
+            // An empty body or '-1' ends paging, and '-1' also sets AppState.OpenDataEnded.
             if (text == "" || text == "-1")
             {
                 if (text == "-1")
                 {
-                    AppState.bool_7 = true;
+                    AppState.OpenDataEnded = true;
                 }
                 return false;
             }
@@ -825,7 +825,7 @@ internal class OpenCodeFetcher
 			{
 				if (this.ShouldRelogin())
 				{
-					// In OpenData mode only the lottery mapped to this platform in dictionary_9
+					// In OpenData mode only the lottery mapped to this platform in LoginLotteryCodes
 					// re-logs in, so several fetchers on one platform do not all trigger logins.
 					this.Platform.AgainLoginMain(this.Lottery, text, retryCount);
 				}
@@ -1495,7 +1495,7 @@ internal class OpenCodeFetcher
 			Dictionary<string, string> historyOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
 			bool isAllExpect = true;
             // Key for PrizeStorage: PTID and lottery joined by '_'.
-            string ksKey1 = string.Format("{0}_{1}", AppState.scaccountData_0.PTID, Lottery);
+            string ksKey1 = string.Format("{0}_{1}", AppState.AccountData.PTID, Lottery);
 			foreach (DzylOpenCode item in cycleHistory.data.OrderByDescending(t => t.bet_no))
             {
                 this.Context.ScannedCount++;
@@ -1553,7 +1553,7 @@ internal class OpenCodeFetcher
                             }
 
                             // 取得点线信息
-                            var model = AppState.ptbase_0.GetBalanceTypeDicDzyl();
+                            var model = AppState.Platform.GetBalanceTypeDicDzyl();
                             if (model != null)
                             {
                                 var dzSystemRatio = JsonConvert.DeserializeObject<Models.DzSystemRatio>(model.data.system_config.systemRatio);
@@ -1845,7 +1845,7 @@ internal class OpenCodeFetcher
 
 	/// <summary>
 	/// Only for lottery code 'PK10', puts a date and a space before the issue. The date is the one
-	/// recorded for that issue in AppState.dictionary_6, otherwise today's date as yyyy-MM-dd. For
+	/// recorded for that issue in AppState.PK10IssueDates, otherwise today's date as yyyy-MM-dd. For
 	/// example, '123456&lt;TAB&gt;code' becomes '&lt;date&gt; 123456&lt;TAB&gt;code'. A PK10 line
 	/// without a tab throws at index [1].
 	/// </summary>
@@ -1865,9 +1865,9 @@ internal class OpenCodeFetcher
 			string text3 = System.DateTime.Now.ToString("yyyy-MM-dd");
 			// A recorded date keeps a line identical across fetches; falling back to today's date
 			// makes the same issue format differently on another day.
-			if (AppState.dictionary_6.ContainsKey(text))
+			if (AppState.PK10IssueDates.ContainsKey(text))
 			{
-				text3 = AppState.dictionary_6[text];
+				text3 = AppState.PK10IssueDates[text];
 			}
 			result = text3 + " " + text + "\t" + text2;
 		}
@@ -1880,7 +1880,7 @@ internal class OpenCodeFetcher
 	private int GetRetryCount(int defaultCount = 3)
 	{
 		int result = defaultCount;
-		if (AppState.appType_0 == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
+		if (AppState.AppType == IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
 		{
 			result = 100;
 		}
@@ -1889,13 +1889,13 @@ internal class OpenCodeFetcher
 
 	/// <summary>
 	/// Outside OpenData mode this always returns true. In OpenData mode it is true only when
-	/// dictionary_9 maps this platform's PTName to this lottery code. A missing PTName key throws
+	/// LoginLotteryCodes maps this platform's PTName to this lottery code. A missing PTName key throws
 	/// KeyNotFoundException into the calling fetcher's catch.
 	/// </summary>
 	private bool ShouldRelogin()
 	{
 		bool result = false;
-		if (AppState.appType_0 != IntelligentPlanning.ConfigurationStatus.AppType.OpenData || AppState.dictionary_9[this.Platform.PTName] == this.Context.LotteryCode)
+		if (AppState.AppType != IntelligentPlanning.ConfigurationStatus.AppType.OpenData || AppState.LoginLotteryCodes[this.Platform.PTName] == this.Context.LotteryCode)
 		{
 			result = true;
 		}
@@ -1911,7 +1911,7 @@ internal class OpenCodeFetcher
 	{
 		try
 		{
-			if (AppState.appType_0 == IntelligentPlanning.ConfigurationStatus.AppType.OpenData && this.Results.Count > 0)
+			if (AppState.AppType == IntelligentPlanning.ConfigurationStatus.AppType.OpenData && this.Results.Count > 0)
 			{
 				string text = this.Results[0];
 				string[] array = text.Split(new char[]
@@ -2105,7 +2105,7 @@ internal class OpenCodeFetcher
     /// POSTs game_id with nums 60 and re-logs in on a 417 status or body code 401, then scans
     /// cycles by bet_no, newest first. Afterwards it asks /game/open_time for the current bet_no.
     /// When that differs from Expect, Expect and NextExpect move, and rates and ratio rules are
-    /// refreshed unless AppState.ptbase_0 is xbyl. Non-web exceptions record an error and re-login.
+    /// refreshed unless AppState.Platform is xbyl. Non-web exceptions record an error and re-login.
     /// </summary>
     private bool dzyl_opencode(int index)
     {
@@ -2143,7 +2143,7 @@ internal class OpenCodeFetcher
                 // configured lottery group, not this instance's Lottery.
                 var _openCode = item.bet_open_number.Replace(",", string.Empty);
                 
-                if(AppState.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5 || AppState.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10)
+                if(AppState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5 || AppState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10)
                 {
                     _openCode = item.bet_open_number;
                 }
@@ -2182,7 +2182,7 @@ internal class OpenCodeFetcher
                     LotteryHelper.NextExpect = this.Platform.Expect;
                     try
                     {
-                        if (AppState.ptbase_0 != AppState.xbyl)
+                        if (AppState.Platform != AppState.xbyl)
                         {
                             // 取得兑换比值
                             string url1 = Platform.GetLine() + "/app/tokens_price";
@@ -2197,7 +2197,7 @@ internal class OpenCodeFetcher
                                 WebLog.WebLogAgent.Warn("更新賠率失敗 " + loginResult);
                             }
 
-                            var model = AppState.ptbase_0.GetBalanceTypeDicDzyl();
+                            var model = AppState.Platform.GetBalanceTypeDicDzyl();
                             if(model != null)
                             {
                                 var dzSystemRatio = JsonConvert.DeserializeObject<Models.DzSystemRatio>(model.data.system_config.systemRatio);
@@ -2292,7 +2292,7 @@ internal class OpenCodeFetcher
                 
                 // Separators are kept for the 11X5, PK10 and PK6 groups of the globally configured
                 // lottery.
-                if(AppState.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5 || AppState.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10 || AppState.configurationStatus_0.Lottery.Group == ConfigurationStatus.LotteryGroup.PK6)
+                if(AppState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GP11X5 || AppState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.GPPK10 || AppState.Configuration.Lottery.Group == ConfigurationStatus.LotteryGroup.PK6)
                 {
                     _openCode = item.openCode;
                 }
@@ -2414,7 +2414,7 @@ internal class OpenCodeFetcher
 				this.Context.ScannedCount++;
 				// The code format depends on the configured group, and on whether the configured
 				// type is NEWETHLFFC.
-				var _openCode = item.GetOpenCode(AppState.configurationStatus_0.Lottery.Group, AppState.configurationStatus_0.Lottery.Type == ConfigurationStatus.LotteryType.NEWETHLFFC);
+				var _openCode = item.GetOpenCode(AppState.Configuration.Lottery.Group, AppState.Configuration.Lottery.Type == ConfigurationStatus.LotteryType.NEWETHLFFC);
 
 				string singleOpencode = $"{Utility.V6Helper.FormatExpect(item.periods)}\t{_openCode}";
 				singleOpencode = this.FormatIssueLine(singleOpencode);
@@ -2492,7 +2492,7 @@ internal class OpenCodeFetcher
                     // The file is always written here, even in OpenData mode where FetchAndSave
                     // uses HistoryStore.
                     LotteryHelper.WriteLines(this.Context.DataFilePath, this.Results);
-                    UiHost.form_0.Invoke(AppState.refreshListDelegate_0, new object[]{Results, Lottery, ResultCount});
+                    UiHost.MainForm.Invoke(AppState.RefreshList, new object[]{Results, Lottery, ResultCount});
                 }
             }
         }

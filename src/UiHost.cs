@@ -3,6 +3,6 @@ namespace IntelligentPlanning
     /// <summary>Holds the main window that OpenCodeFetcher refreshes.</summary>
     public static class UiHost
     {
-        public static MainForm form_0;
+        public static MainForm MainForm;
     }
 }

@@ -17,7 +17,7 @@ public class HistoryTests : TestBase
     [Fact]
     public void OpenDataStartImportsTheFileOnceThenReadsTheStoresNewestTen()
     {
-        AppState.appType_0 = ConfigurationStatus.AppType.OpenData;
+        AppState.AppType = ConfigurationStatus.AppType.OpenData;
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 12));
         Assert.Equal(12, Fetcher(AppState.tmyl, LotteryType.CQSSC).ResultCount);
         File.WriteAllText(HistoryFile(LotteryType.CQSSC), "");
@@ -42,7 +42,7 @@ public class HistoryTests : TestBase
     [Fact]
     public void OpenDataRefreshStoresOnlyNewLinesAndTheNextIssue()
     {
-        AppState.appType_0 = ConfigurationStatus.AppType.OpenData;
+        AppState.AppType = ConfigurationStatus.AppType.OpenData;
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 2));
         Fetcher(AppState.tmyl, LotteryType.CQSSC);
         Draws(LotteryType.CQSSC, SscDraws(1, 4));
@@ -57,12 +57,12 @@ public class HistoryTests : TestBase
     [Fact]
     public void OpenDataStoreKeepsEachDrawOnceWhenARefreshOverlapsIt()
     {
-        AppState.appType_0 = ConfigurationStatus.AppType.OpenData;
-        AppState.scaccountData_0.Configuration.LotteryMapping["CQSSC"] = "1";
-        AppState.bool_15 = true;
+        AppState.AppType = ConfigurationStatus.AppType.OpenData;
+        AppState.AccountData.Configuration.LotteryMapping["CQSSC"] = "1";
+        AppState.FullDownloadRequested = true;
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 10));
         Draws(LotteryType.CQSSC, SscDraws(1, 15));
-        OpenCodeFetcher fetcher = Fetcher(AppState.fbao_0, LotteryType.CQSSC, requiredCount: 1);
+        OpenCodeFetcher fetcher = Fetcher(AppState.fbao, LotteryType.CQSSC, requiredCount: 1);
         Assert.True(fetcher.FetchAndSave());
         Assert.Equal(15, HistoryStore.GetCount("CQSSC"));
         Assert.Equal(SscLines(6, 15), fetcher.Results);
@@ -73,9 +73,9 @@ public class HistoryTests : TestBase
     {
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 2));
         OpenCodeFetcher fetcher = Fetcher(AppState.tmyl, LotteryType.CQSSC);
-        AppState.list_11.AddRange(SscLines(5, 7));
+        AppState.ImportedLines.AddRange(SscLines(5, 7));
         Assert.True(fetcher.PublishResults());
-        Assert.Empty(AppState.list_11);
+        Assert.Empty(AppState.ImportedLines);
         Assert.Equal(SscLines(5, 7), File.ReadAllLines(HistoryFile(LotteryType.CQSSC)));
         Assert.Equal(SscLines(5, 7), Shown());
     }
@@ -89,7 +89,7 @@ public class HistoryTests : TestBase
         AppState.tmyl.PTLoginStatus = false;
         Assert.True(fetcher.FetchAndSave());
         Assert.Equal(SscLines(1, 2), fetcher.Results);
-        AppState.appType_0 = ConfigurationStatus.AppType.OpenData;
+        AppState.AppType = ConfigurationStatus.AppType.OpenData;
         Assert.False(fetcher.FetchAndSave());
     }
 

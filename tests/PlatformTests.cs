@@ -17,13 +17,13 @@ public class PlatformTests : TestBase
     }
 
     [Theory]
-    [InlineData("gdyl_0", true)]
-    [InlineData("lgzx_0", true)]
-    [InlineData("sund_0", false)]
-    [InlineData("qiyi_0", true)]
+    [InlineData("gdyl", true)]
+    [InlineData("lgzx", true)]
+    [InlineData("sund", false)]
+    [InlineData("qiyi", true)]
     [InlineData("ddyl", true)]
     [InlineData("hryl", true)]
-    [InlineData("fbao_0", true)]
+    [InlineData("fbao", true)]
     [InlineData("tmyl3", true)]
     [InlineData("dzyl", true)]
     [InlineData("xb2yl", true)]
@@ -43,13 +43,13 @@ public class PlatformTests : TestBase
     public void LgzxTakesThePrizeFromTheReturnPoint()
     {
         Draws(LotteryType.CQSSC, SscDraws(1, 5));
-        Assert.True(Fetcher(AppState.lgzx_0, LotteryType.CQSSC, requiredCount: 1).FetchAndSave());
-        Assert.Equal("1930", AppState.lgzx_0.Prize);
+        Assert.True(Fetcher(AppState.lgzx, LotteryType.CQSSC, requiredCount: 1).FetchAndSave());
+        Assert.Equal("1930", AppState.lgzx.Prize);
     }
 
     [Theory]
-    [InlineData("gdyl_0")]
-    [InlineData("lgzx_0")]
+    [InlineData("gdyl")]
+    [InlineData("lgzx")]
     public void VrLotteriesReadTheVrPageAndItsToken(string name)
     {
         string code = "03,01,10,02,04,05,06,07,08,09";
@@ -69,7 +69,7 @@ public class PlatformTests : TestBase
     public void CodesAreKeptOnlyInTheirGroupsForm(LotteryType lottery, string drawn, string expected)
     {
         Draws(lottery, Enumerable.Range(1, 3).Select(n => Issue(n) + "\t" + drawn).ToArray());
-        OpenCodeFetcher fetcher = Fetcher(AppState.lgzx_0, lottery, requiredCount: 1);
+        OpenCodeFetcher fetcher = Fetcher(AppState.lgzx, lottery, requiredCount: 1);
         Assert.Equal(expected != null, fetcher.FetchAndSave());
         Assert.Equal(expected == null ? new string[0] : new[] { Issue(3) + "\t" + expected, Issue(2) + "\t" + expected }, fetcher.Results);
     }
@@ -78,8 +78,8 @@ public class PlatformTests : TestBase
     public void Pk10IssuesGetTheirRecordedDateOrToday()
     {
         Draws(LotteryType.PK10, Enumerable.Range(1, 3).Select(n => Issue(n) + "\t10,9,8,7,6,5,4,3,2,1").ToArray());
-        AppState.dictionary_6[Issue(2)] = "2026-01-02";
-        OpenCodeFetcher fetcher = Fetcher(AppState.gdyl_0, LotteryType.PK10, requiredCount: 1);
+        AppState.PK10IssueDates[Issue(2)] = "2026-01-02";
+        OpenCodeFetcher fetcher = Fetcher(AppState.gdyl, LotteryType.PK10, requiredCount: 1);
         Assert.True(fetcher.FetchAndSave());
         string today = DateTime.Now.ToString("yyyy-MM-dd ");
         Assert.Equal(new[] { today + Issue(3) + "\t10,9,8,7,6,5,4,3,2,1", "2026-01-02 " + Issue(2) + "\t10,9,8,7,6,5,4,3,2,1" }, fetcher.Results);
@@ -91,13 +91,13 @@ public class PlatformTests : TestBase
     {
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 2));
         Draws(LotteryType.CQSSC);
-        OpenCodeFetcher fetcher = Fetcher(AppState.gdyl_0, LotteryType.CQSSC);
+        OpenCodeFetcher fetcher = Fetcher(AppState.gdyl, LotteryType.CQSSC);
         Assert.False(fetcher.FetchAndSave());
-        Assert.Equal(1, AppState.gdyl_0.int_0);
-        Assert.True(AppState.gdyl_0.PTLoginStatus);
-        AppState.gdyl_0.int_0 = 10;
+        Assert.Equal(1, AppState.gdyl.int_0);
+        Assert.True(AppState.gdyl.PTLoginStatus);
+        AppState.gdyl.int_0 = 10;
         Assert.False(fetcher.FetchAndSave());
-        Assert.False(AppState.gdyl_0.PTLoginStatus);
+        Assert.False(AppState.gdyl.PTLoginStatus);
         Assert.Contains("登录失效", AppStatus.WarnMessage);
         Assert.Equal(SscLines(1, 2), fetcher.Results);
     }
@@ -107,11 +107,11 @@ public class PlatformTests : TestBase
     [InlineData("PK10", 0)]
     public void InOpenDataModeOnlyTheMappedLotteryReLogsIn(string mapped, int failures)
     {
-        AppState.appType_0 = ConfigurationStatus.AppType.OpenData;
-        AppState.dictionary_9["SUND"] = mapped;
+        AppState.AppType = ConfigurationStatus.AppType.OpenData;
+        AppState.LoginLotteryCodes["SUND"] = mapped;
         Draws(LotteryType.CQSSC);
-        Assert.False(Fetcher(AppState.sund_0, LotteryType.CQSSC).FetchAndSave());
-        Assert.Equal(failures, AppState.sund_0.int_0);
+        Assert.False(Fetcher(AppState.sund, LotteryType.CQSSC).FetchAndSave());
+        Assert.Equal(failures, AppState.sund.int_0);
     }
 
     [Theory]
@@ -120,7 +120,7 @@ public class PlatformTests : TestBase
     public void AFailedRequestIsRecordedAndShown(int status, string message)
     {
         Status(LotteryType.CQSSC, status);
-        Assert.False(Fetcher(AppState.gdyl_0, LotteryType.CQSSC).PublishResults());
+        Assert.False(Fetcher(AppState.gdyl, LotteryType.CQSSC).PublishResults());
         Assert.Equal(message, AppStatus.WarnMessage);
         Assert.Equal(message, AppStatus.ErrorMessages.Single().Message);
     }
@@ -177,35 +177,35 @@ public class PlatformTests : TestBase
     public void FbaoTurnsBnbBtcResultsIntoRiseAndFallLines()
     {
         Draws(LotteryType.BNBTCUPDOWN, Issue(1) + "\t-1.5,100");
-        OpenCodeFetcher fetcher = Fetcher(AppState.fbao_0, LotteryType.BNBTCUPDOWN, requiredCount: 1);
+        OpenCodeFetcher fetcher = Fetcher(AppState.fbao, LotteryType.BNBTCUPDOWN, requiredCount: 1);
         Assert.True(fetcher.FetchAndSave());
         Assert.Equal(Issue(1) + "\t跌 -1.50(" + (-0.015m).ToString("P2") + ")", fetcher.Results.Single());
-        Assert.Equal("2", AppState.fbao_0.ExpectID);
-        Assert.Equal(Issue(1), AppState.fbao_0.LastCycleValue);
+        Assert.Equal("2", AppState.fbao.ExpectID);
+        Assert.Equal(Issue(1), AppState.fbao.LastCycleValue);
     }
 
     [Fact]
     public void FbaoReLogsInWithThreeRetriesWhileTheSessionMustBeRenewed()
     {
         Draws(LotteryType.CQSSC, SscDraws(1, 3));
-        OpenCodeFetcher fetcher = Fetcher(AppState.fbao_0, LotteryType.CQSSC, requiredCount: 1);
-        AppState.fbao_0.bool_0 = true;
-        AppState.fbao_0.int_0 = 3;
+        OpenCodeFetcher fetcher = Fetcher(AppState.fbao, LotteryType.CQSSC, requiredCount: 1);
+        AppState.fbao.bool_0 = true;
+        AppState.fbao.int_0 = 3;
         Assert.False(fetcher.FetchAndSave());
-        Assert.False(AppState.fbao_0.PTLoginStatus);
+        Assert.False(AppState.fbao.PTLoginStatus);
     }
 
     [Fact]
     public void AFullOpenDataDownloadRunsOnceBeforeFbaoFetches()
     {
         Draws(LotteryType.CQSSC, SscDraws(1, 120));
-        AppState.scaccountData_0.Configuration.LotteryMapping["CQSSC"] = "1";
-        AppState.bool_15 = true;
-        OpenCodeFetcher fetcher = Fetcher(AppState.fbao_0, LotteryType.CQSSC, requiredCount: 1);
+        AppState.AccountData.Configuration.LotteryMapping["CQSSC"] = "1";
+        AppState.FullDownloadRequested = true;
+        OpenCodeFetcher fetcher = Fetcher(AppState.fbao, LotteryType.CQSSC, requiredCount: 1);
         Assert.True(fetcher.FetchAndSave());
-        Assert.False(AppState.bool_15);
-        Assert.True(AppState.bool_16);
-        Assert.False(AppState.bool_7);
+        Assert.False(AppState.FullDownloadRequested);
+        Assert.True(AppState.FullDownloadDone);
+        Assert.False(AppState.OpenDataEnded);
         Assert.Equal(SscLines(101, 120), fetcher.Results);
         Assert.Equal(Url + "/TUHAOPLUS.ashx", OpenCodeFetcher.GetOpenDataApiUrl());
     }
@@ -214,10 +214,10 @@ public class PlatformTests : TestBase
     public void AnOpenDataReplyOfMinusOneEndsTheDownloadAndIsFlagged()
     {
         Draws(LotteryType.CQSSC, SscDraws(1, 3));
-        AppState.scaccountData_0.Configuration.LotteryMapping["CQSSC"] = "99";
-        AppState.bool_15 = true;
-        Assert.True(Fetcher(AppState.fbao_0, LotteryType.CQSSC, requiredCount: 1).FetchAndSave());
-        Assert.True(AppState.bool_7);
+        AppState.AccountData.Configuration.LotteryMapping["CQSSC"] = "99";
+        AppState.FullDownloadRequested = true;
+        Assert.True(Fetcher(AppState.fbao, LotteryType.CQSSC, requiredCount: 1).FetchAndSave());
+        Assert.True(AppState.OpenDataEnded);
     }
 
     [Fact]
@@ -238,7 +238,7 @@ public class PlatformTests : TestBase
         File.WriteAllLines(HistoryFile(LotteryType.CQSSC), SscLines(1, 2));
         Draws(LotteryType.CQSSC, SscDraws(1, 2));
         OpenCodeFetcher fetcher = Fetcher(AppState.v6yl, LotteryType.CQSSC);
-        AppState.openCodeFetcher_0 = fetcher;
+        AppState.Fetcher = fetcher;
         fetcher.FetchAndSave();
         Thread.Sleep(1500);
         Draws(LotteryType.CQSSC, SscDraws(1, 3));

@@ -31,21 +31,21 @@ public abstract class TestBase
                 File.Delete(file);
             }
         }
-        AppState.appType_0 = ConfigurationStatus.AppType.Normal;
-        AppState.list_11.Clear();
-        AppState.dictionary_6.Clear();
-        AppState.dictionary_9.Clear();
-        AppState.bool_7 = AppState.bool_15 = AppState.bool_16 = AppState.bool_17 = false;
-        AppState.scaccountData_0 = new SCAccountData();
-        AppState.scaccountData_0.Configuration.OpenDataUrl = Url + "/";
+        AppState.AppType = ConfigurationStatus.AppType.Normal;
+        AppState.ImportedLines.Clear();
+        AppState.PK10IssueDates.Clear();
+        AppState.LoginLotteryCodes.Clear();
+        AppState.OpenDataEnded = AppState.FullDownloadRequested = AppState.FullDownloadDone = AppState.ImportApplied = false;
+        AppState.AccountData = new SCAccountData();
+        AppState.AccountData.Configuration.OpenDataUrl = Url + "/";
         AppInfo.OpenCodeUrl = Url;
         HttpHelper.CgUrl = "";
         AppStatus.WarnMessage = "";
         AppStatus.ErrorMessages.Clear();
         LotteryHelper.NextExpect = "";
-        AppState.openCodeFetcher_0 = null;
-        UiHost.form_0 = Form;
-        AppState.refreshListDelegate_0 = Form.RefreshList;
+        AppState.Fetcher = null;
+        UiHost.MainForm = Form;
+        AppState.RefreshList = Form.RefreshList;
     }
 
     private static int FreePort()
@@ -77,8 +77,8 @@ public abstract class TestBase
     /// <summary>A fetcher made as the start makes it, on a signed-in platform pointed at the stand-in.</summary>
     internal static OpenCodeFetcher Fetcher(PTBase platform, LotteryType lottery, int requiredCount = 0, int maxCount = 100)
     {
-        AppState.configurationStatus_0 = new ConfigurationStatus(lottery);
-        AppState.ptbase_0 = platform;
+        AppState.Configuration = new ConfigurationStatus(lottery);
+        AppState.Platform = platform;
         platform.Line = Url;
         platform.LoginMain();
         platform.int_0 = 0;

@@ -66,13 +66,13 @@ namespace Utility
 
         internal static void OnMessage(string message)
         {
-            OpenCodeFetcher fetcher = AppState.openCodeFetcher_0;
+            OpenCodeFetcher fetcher = AppState.Fetcher;
             V6IssueResult result = V6Helper.DecodeResult<V6IssueResult>(message);
             if (fetcher == null || result.lottery != fetcher.Platform.GetBetsLotteryID(fetcher.Lottery))
             {
                 return;
             }
-            ConfigurationStatus.LotteryInfo lottery = AppState.configurationStatus_0.Lottery;
+            ConfigurationStatus.LotteryInfo lottery = AppState.Configuration.Lottery;
             foreach (V6Issue item in result.data)
             {
                 fetcher.SetOpenCode(V6Helper.FormatExpect(item.periods) + "\t" + item.GetOpenCode(lottery.Group, lottery.Type == ConfigurationStatus.LotteryType.NEWETHLFFC));
