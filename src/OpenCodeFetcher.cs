@@ -512,8 +512,8 @@ internal class OpenCodeFetcher
             // Issues are ordered descending as strings, so the scan meets the newest draw first
             // and can stop at the first stored one.
             var codeList = result.OrderByDescending(t => t.issue);
-            // Every fetcher zeroes Platform.int_0 once it has a response it can use.
-            this.Platform.int_0 = 0;
+            // Every fetcher zeroes Platform.FailCount once it has a response it can use.
+            this.Platform.FailCount = 0;
             // The history dictionary is looked up with the whole formatted line, so a stored line
             // matches only when both issue and code are identical.
             Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
@@ -710,7 +710,7 @@ internal class OpenCodeFetcher
 				this.Platform.AgainLoginMain(this.Lottery, text, 10);
 				return false;
 			}
-			this.Platform.int_0 = 0;
+			this.Platform.FailCount = 0;
 			// Expect passes through FormatExpect exactly as each entry's issue does below, so both
 			// use the same form.
 			this.Platform.Expect = LotteryHelper.GetTextBetween(text, "GameSerialNumber\":\"", "\"", 0);
@@ -831,7 +831,7 @@ internal class OpenCodeFetcher
 				}
 				return false;
 			}
-			this.Platform.int_0 = 0;
+			this.Platform.FailCount = 0;
 
 			this.Platform.Expect = LotteryHelper.GetTextBetween(text, "GameSerialNumber\":\"", "\"", 0);
 			this.Platform.Expect = LotteryHelper.FormatExpect(this.Platform.Expect, this.Lottery);
@@ -912,7 +912,7 @@ internal class OpenCodeFetcher
 				}
 				return false;
 			}
-			this.Platform.int_0 = 0;
+			this.Platform.FailCount = 0;
 
 			this.Platform.Expect = LotteryHelper.GetTextBetween(text, "GameSerialNumber\":\"", "\"", 0);
 			this.Platform.Expect = LotteryHelper.FormatExpect(this.Platform.Expect, this.Lottery);
@@ -983,7 +983,7 @@ internal class OpenCodeFetcher
 				this.Platform.AgainLoginMain(this.Lottery, text, 10);
 				return false;
 			}
-			this.Platform.int_0 = 0;
+			this.Platform.FailCount = 0;
 
 			// Deserializing the full body comes after the string checks. Invalid JSON throws into
 			// the general catch before any lines are appended.
@@ -1100,7 +1100,7 @@ internal class OpenCodeFetcher
 				}
 				return false;
 			}
-			this.Platform.int_0 = 0;
+			this.Platform.FailCount = 0;
 
 			Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
 			bool flag2 = true;
@@ -1190,13 +1190,13 @@ internal class OpenCodeFetcher
             postData = this.Platform.ReplacePostdataChar(postData).Replace("[", "(").Replace("]", ")");
             HttpHelper.GetResponse1(ref text, indexCode, "POST", postData, indexLine);
             string text2 = LotteryHelper.GetTextBetween(text, "\"lottery_result_history\":[{", "}]", 0);
-            // A set Platform.bool_0 also forces a re-login, here with retry count 3.
-            if (!(!(text == "") && !(text2 == "") && !this.Platform.CheckBreakConnect(text)) || this.Platform.bool_0)
+            // A set Platform.NeedRelogin also forces a re-login, here with retry count 3.
+            if (!(!(text == "") && !(text2 == "") && !this.Platform.CheckBreakConnect(text)) || this.Platform.NeedRelogin)
             {
                 this.Platform.AgainLoginMain(this.Lottery, text, 3);
                 return false;
             }
-            this.Platform.int_0 = 0;
+            this.Platform.FailCount = 0;
 
             // A missing data or LotteryGame node throws on the next line, and the general catch
             // returns false.
@@ -1343,14 +1343,14 @@ internal class OpenCodeFetcher
 
             string requestURI = IntelligentPlanning.HttpHelper.CgUrl + "/graphql";
             IntelligentPlanning.HttpHelper.GetResponse1(ref text, requestURI, "POST", postData, IntelligentPlanning.HttpHelper.CgUrl);
-            // An empty body, any body containing 'error', a lost connection or bool_0 counts as a
+            // An empty body, any body containing 'error', a lost connection or NeedRelogin counts as a
             // lost session.
-            if (!(!(text == "") && !text.Contains("error") && !this.Platform.CheckBreakConnect(text)) || this.Platform.bool_0)
+            if (!(!(text == "") && !text.Contains("error") && !this.Platform.CheckBreakConnect(text)) || this.Platform.NeedRelogin)
             {
                 this.Platform.AgainLoginMain(this.Lottery, text, 3);
                 return false;
             }
-            this.Platform.int_0 = 0;
+            this.Platform.FailCount = 0;
 
             // The history is parsed before the second request overwrites text.
             var cycleHistory = JsonConvert.DeserializeObject<Models.CgOpenCode>(text);
@@ -1484,7 +1484,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, loginResult, 10);
                 return false;
             }
-            this.Platform.int_0 = 0;
+            this.Platform.FailCount = 0;
 
             var cycleHistory = JsonConvert.DeserializeObject<DzylOpenCodeResponse>(loginResult);
             if (cycleHistory.code == 401)
@@ -1666,7 +1666,7 @@ internal class OpenCodeFetcher
 				this.Platform.AgainLoginMain(this.Lottery, text, 10);
 				return false;
 			}
-			this.Platform.int_0 = 0;
+			this.Platform.FailCount = 0;
 
 			XhuiOpenCode xhuiOpenCode = JsonConvert.DeserializeObject<XhuiOpenCode>(text);
 			Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
@@ -1953,7 +1953,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, text, 10);
                 return false;
             }
-            this.Platform.int_0 = 0;
+            this.Platform.FailCount = 0;
 
             TmylOpenCodeHistory tmylOpenCodeHistory = JsonConvert.DeserializeObject<TmylOpenCodeHistory>(text);
             Dictionary<string, string> singleOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
@@ -2042,7 +2042,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, text, 10);
                 return false;
             }
-            this.Platform.int_0 = 0;
+            this.Platform.FailCount = 0;
 
             Tm3ResponseBase<List<Tm3OpenCodeData>> tm3LotteryResponse = JsonConvert.DeserializeObject<Tm3ResponseBase<List<Tm3OpenCodeData>>>(text);
             Dictionary<string, string> singleOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
@@ -2126,7 +2126,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, loginResult, 10);
                 return false;
             }
-            this.Platform.int_0 = 0;
+            this.Platform.FailCount = 0;
 
             var cycleHistory = JsonConvert.DeserializeObject<DzylOpenCodeResponse>(loginResult);
             if (cycleHistory.code == 401)
@@ -2267,7 +2267,7 @@ internal class OpenCodeFetcher
                 this.Platform.AgainLoginMain(this.Lottery, loginResult, 10);
                 return false;
             }
-            this.Platform.int_0 = 0;
+            this.Platform.FailCount = 0;
 
             var cycleHistory = JsonConvert.DeserializeObject<Models.CYYL.CyResult<Models.CYYL.CyIssue>>(loginResult);
             if (!cycleHistory.success)
@@ -2402,7 +2402,7 @@ internal class OpenCodeFetcher
 				this.Platform.AgainLoginMain(this.Lottery, loginResult, 10);
 				return false;
 			}
-			this.Platform.int_0 = 0;
+			this.Platform.FailCount = 0;
 
 			// The raw body is decoded by V6Helper before use, not read directly as JSON.
 			var cycleHistory = Utility.V6Helper.DecodeResult<Models.V6YL.V6IssueResult>(loginResult);

@@ -11,7 +11,7 @@ namespace IntelligentPlanning
         public bool LoginMain()
         {
             this.PTLoginStatus = true;
-            this.bool_0 = false;
+            this.NeedRelogin = false;
             return true;
         }
 
@@ -21,13 +21,13 @@ namespace IntelligentPlanning
         }
 
         /// <summary>
-        /// Counts the failure in int_0 and signs in again; once more than retryCount failures follow
+        /// Counts the failure in FailCount and signs in again; once more than retryCount failures follow
         /// each other the platform is logged out and the main window warns.
         /// </summary>
         public bool AgainLoginMain(ConfigurationStatus.LotteryType lottery, string reply, int retryCount)
         {
-            this.int_0++;
-            if (this.int_0 > retryCount)
+            this.FailCount++;
+            if (this.FailCount > retryCount)
             {
                 this.PTLoginStatus = false;
                 string message = string.Format("{0}登录失效，重试{1}次后停止。", this.PTName, retryCount);

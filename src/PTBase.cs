@@ -28,9 +28,9 @@ namespace IntelligentPlanning
         public string LastCycleValue = "";
         public bool PTLoginStatus;
         /// <summary>Consecutive failed fetches; a fetcher zeroes it once it has a usable reply.</summary>
-        public int int_0;
+        public int FailCount;
         /// <summary>Set while the session must be renewed; a sign-in clears it.</summary>
-        public bool bool_0;
+        public bool NeedRelogin;
         public Dictionary<string, string> PrizeStorage = new Dictionary<string, string>();
 
         public string GetLine()

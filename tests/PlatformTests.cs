@@ -93,9 +93,9 @@ public class PlatformTests : TestBase
         Draws(LotteryType.CQSSC);
         OpenCodeFetcher fetcher = Fetcher(AppState.gdyl, LotteryType.CQSSC);
         Assert.False(fetcher.FetchAndSave());
-        Assert.Equal(1, AppState.gdyl.int_0);
+        Assert.Equal(1, AppState.gdyl.FailCount);
         Assert.True(AppState.gdyl.PTLoginStatus);
-        AppState.gdyl.int_0 = 10;
+        AppState.gdyl.FailCount = 10;
         Assert.False(fetcher.FetchAndSave());
         Assert.False(AppState.gdyl.PTLoginStatus);
         Assert.Contains("登录失效", AppStatus.WarnMessage);
@@ -111,7 +111,7 @@ public class PlatformTests : TestBase
         AppState.LoginLotteryCodes["SUND"] = mapped;
         Draws(LotteryType.CQSSC);
         Assert.False(Fetcher(AppState.sund, LotteryType.CQSSC).FetchAndSave());
-        Assert.Equal(failures, AppState.sund.int_0);
+        Assert.Equal(failures, AppState.sund.FailCount);
     }
 
     [Theory]
@@ -137,7 +137,7 @@ public class PlatformTests : TestBase
     {
         Status(lottery, status);
         Assert.False(Fetcher(Platform(name), lottery).FetchAndSave());
-        Assert.Equal(1, Platform(name).int_0);
+        Assert.Equal(1, Platform(name).FailCount);
     }
 
     [Theory]
@@ -148,7 +148,7 @@ public class PlatformTests : TestBase
         Status(LotteryType.CQSSC, 200);
         Assert.False(Fetcher(Platform(name), LotteryType.CQSSC).FetchAndSave());
         Assert.Equal("开奖失败，返回资料异常", AppStatus.ErrorMessages.Single().Message);
-        Assert.Equal(1, Platform(name).int_0);
+        Assert.Equal(1, Platform(name).FailCount);
     }
 
     [Fact]
@@ -189,8 +189,8 @@ public class PlatformTests : TestBase
     {
         Draws(LotteryType.CQSSC, SscDraws(1, 3));
         OpenCodeFetcher fetcher = Fetcher(AppState.fbao, LotteryType.CQSSC, requiredCount: 1);
-        AppState.fbao.bool_0 = true;
-        AppState.fbao.int_0 = 3;
+        AppState.fbao.NeedRelogin = true;
+        AppState.fbao.FailCount = 3;
         Assert.False(fetcher.FetchAndSave());
         Assert.False(AppState.fbao.PTLoginStatus);
     }

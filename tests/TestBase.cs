@@ -81,7 +81,7 @@ public abstract class TestBase
         AppState.Platform = platform;
         platform.Line = Url;
         platform.LoginMain();
-        platform.int_0 = 0;
+        platform.FailCount = 0;
         platform.Expect = platform.Prize = "";
         return new OpenCodeFetcher(new StopChecker(), lottery, platform, requiredCount, maxCount);
     }
