@@ -81,12 +81,6 @@ namespace IntelligentPlanning
             return Encoding.UTF8.GetString(data);
         }
 
-        /// <summary>This machine's name behind the given prefix.</summary>
-        public static string GetMachineName(string prefix)
-        {
-            return prefix + Environment.MachineName;
-        }
-
         /// <summary>The text between start and end, searched from index; "" when either marker is absent.</summary>
         public static string GetTextBetween(string text, string start, string end, int index)
         {

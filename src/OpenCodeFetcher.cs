@@ -445,7 +445,7 @@ internal class OpenCodeFetcher
                 }
 				
             }
-			else if (!(AppState.AppType == IntelligentPlanning.ConfigurationStatus.AppType.OpenData))
+			else if (AppState.AppType != IntelligentPlanning.ConfigurationStatus.AppType.OpenData)
 			{
 				return true;
 			}
@@ -607,8 +607,6 @@ internal class OpenCodeFetcher
         bool flag = false;
         try
         {
-            string pLoginResult = LotteryHelper.GetMachineName("");
-
             string lotteryCode = this.Context.LotteryCode;
             string openDataUrl = string.Empty;
             string OpenCodeType = string.Empty;
@@ -703,9 +701,7 @@ internal class OpenCodeFetcher
             string postData = string.Format("lotteryGameId={0}", lotteryId);
             HttpHelper.GetResponse(ref text, indexCode, "POST", postData, lotteryLine);			
             string text2 = LotteryHelper.GetTextBetween(text, "\"OldIssues\":[", "]", 0);
-            // Equivalent to: the response is empty, or the array text is empty, or
-            // CheckBreakConnect reports a lost connection.
-            if (!(!(text == "") && !(text2 == "")) || this.Platform.CheckBreakConnect(text))
+            if (text == "" || text2 == "" || this.Platform.CheckBreakConnect(text))
 			{
 				this.Platform.AgainLoginMain(this.Lottery, text, 10);
 				return false;
@@ -770,8 +766,9 @@ internal class OpenCodeFetcher
 			}
 			// CheckResetNeeded runs only when the scan never met a stored line. It still takes
 			// effect only when RequiredCount is non-zero.
-			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
+			if (flag2)
 			{
+				this.CheckResetNeeded(dictionary, ref flag);
 			}
 		}
 		catch (WebException ex)
@@ -821,7 +818,7 @@ internal class OpenCodeFetcher
 			string issuesText = LotteryHelper.GetTextBetween(text, "\"OldIssues\":", "}]", 0);
 			// The retry count is 3, or 100 in OpenData mode.
 			int retryCount = this.GetRetryCount(3);
-			if (!(!(text == "") && !(issuesText == "")) || this.Platform.CheckBreakConnect(text))
+			if (text == "" || issuesText == "" || this.Platform.CheckBreakConnect(text))
 			{
 				if (this.ShouldRelogin())
 				{
@@ -873,8 +870,9 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
+			if (flag2)
 			{
+				this.CheckResetNeeded(dictionary, ref flag);
 			}
 		}
 		catch {}
@@ -904,7 +902,7 @@ internal class OpenCodeFetcher
 			HttpHelper.GetResponse(ref text, indexCode, "GET", string.Empty, indexLine);
 			string text2 = LotteryHelper.GetTextBetween(text, "\"OldIssues\":", "}]", 0);
             int retryCount = this.GetRetryCount(3);
-            if (!(!(text == "") && !(text2 == "")) || this.Platform.CheckBreakConnect(text))
+            if (text == "" || text2 == "" || this.Platform.CheckBreakConnect(text))
 			{
 				if (this.ShouldRelogin())
 				{
@@ -949,8 +947,9 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
+			if (flag2)
 			{
+				this.CheckResetNeeded(dictionary, ref flag);
 			}
 		}
 		catch {}
@@ -977,7 +976,7 @@ internal class OpenCodeFetcher
             string postData = string.Format("lotteryGameId={0}", lotteryId);
             HttpHelper.GetResponse(ref text, indexCode, "POST", postData, lotteryLine);
             string jsonStr = LotteryHelper.GetTextBetween(text, "\"OldIssues\":[", "]", 0);
-            if (!(!(text == "") && !(jsonStr == "")) || this.Platform.CheckBreakConnect(text))
+            if (text == "" || jsonStr == "" || this.Platform.CheckBreakConnect(text))
 			{
 				// A lost session or empty reply re-logs in with 10 and returns before any parsing.
 				this.Platform.AgainLoginMain(this.Lottery, text, 10);
@@ -1024,8 +1023,9 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (flag3 && this.CheckResetNeeded(dictionary, ref flag))
+			if (flag3)
 			{
+				this.CheckResetNeeded(dictionary, ref flag);
 			}
 			// When Expect is empty it comes from OddsRestrict. Otherwise it advances only if the
 			// current Expect is listed with a winning number, or is not listed at all. A listed
@@ -1092,7 +1092,7 @@ internal class OpenCodeFetcher
             int retryCount = this.GetRetryCount(3);
             // Re-login is attempted only when ShouldRelogin allows; the method returns false
             // either way.
-            if (!(!(text == "") && !(text2 == "")) || this.Platform.CheckBreakConnect(text))
+            if (text == "" || text2 == "" || this.Platform.CheckBreakConnect(text))
 			{
 				if (this.ShouldRelogin())
 				{
@@ -1141,8 +1141,9 @@ internal class OpenCodeFetcher
 					}
 				}
 			}
-			if (flag2 && this.CheckResetNeeded(dictionary, ref flag))
+			if (flag2)
 			{
+				this.CheckResetNeeded(dictionary, ref flag);
 			}
 		}
 		catch (WebException ex)
@@ -1191,7 +1192,7 @@ internal class OpenCodeFetcher
             HttpHelper.GetResponse1(ref text, indexCode, "POST", postData, indexLine);
             string text2 = LotteryHelper.GetTextBetween(text, "\"lottery_result_history\":[{", "}]", 0);
             // A set Platform.NeedRelogin also forces a re-login, here with retry count 3.
-            if (!(!(text == "") && !(text2 == "") && !this.Platform.CheckBreakConnect(text)) || this.Platform.NeedRelogin)
+            if (text == "" || text2 == "" || this.Platform.CheckBreakConnect(text) || this.Platform.NeedRelogin)
             {
                 this.Platform.AgainLoginMain(this.Lottery, text, 3);
                 return false;
@@ -1345,7 +1346,7 @@ internal class OpenCodeFetcher
             IntelligentPlanning.HttpHelper.GetResponse1(ref text, requestURI, "POST", postData, IntelligentPlanning.HttpHelper.CgUrl);
             // An empty body, any body containing 'error', a lost connection or NeedRelogin counts as a
             // lost session.
-            if (!(!(text == "") && !text.Contains("error") && !this.Platform.CheckBreakConnect(text)) || this.Platform.NeedRelogin)
+            if (text == "" || text.Contains("error") || this.Platform.CheckBreakConnect(text) || this.Platform.NeedRelogin)
             {
                 this.Platform.AgainLoginMain(this.Lottery, text, 3);
                 return false;
@@ -1660,7 +1661,7 @@ internal class OpenCodeFetcher
             string postData = "{\"OldIssueLength\":20}";
             HttpHelper.GetResponse(ref text, indexCode, "POST", postData, lotteryLine);
             string text2 = LotteryHelper.GetTextBetween(text, "\"OldIssues\":[", "]", 0);
-            if (!(!(text == "") && !(text2 == "")) || this.Platform.CheckBreakConnect(text))
+            if (text == "" || text2 == "" || this.Platform.CheckBreakConnect(text))
 			{
 				// Same lost-session rule as the other string-checked fetchers, retry count 10.
 				this.Platform.AgainLoginMain(this.Lottery, text, 10);
@@ -2510,10 +2511,6 @@ internal class OpenCodeFetcher
 	/// </summary>
 	public class FetchContext
 	{
-		public FetchContext()
-		{
-		}
-
 		public int AddedCount = 0;
 		public int ScannedCount = 0;
 		public string DataDirectory = "";
