@@ -1371,7 +1371,7 @@ internal class OpenCodeFetcher
 
             var currentCycle = JsonConvert.DeserializeObject<Models.CgLotteryCycle>(text);
             // Holds now_cycle, which supplies the next Expect and ExpectID below.
-            var lastCycle = currentCycle.data.lottery_detail.now_cycle;
+            var nowCycle = currentCycle.data.lottery_detail.now_cycle;
 
             Dictionary<string, string> dictionary2 = LotteryHelper.ToLineDictionary(this.Results);
             bool flag2 = true;
@@ -1424,9 +1424,9 @@ internal class OpenCodeFetcher
             }
             this.AppendResults(flag, dictionary);
             // 改变期数
-            this.Platform.Expect = lastCycle.cycle_issue;
+            this.Platform.Expect = nowCycle.cycle_issue;
             // Set on every successful call, whether or not anything new was found.
-            this.Platform.ExpectID = lastCycle.cycle_id;
+            this.Platform.ExpectID = nowCycle.cycle_id;
             LotteryHelper.NextExpect = this.Platform.Expect;
 
             // heatbeat
@@ -1524,8 +1524,8 @@ internal class OpenCodeFetcher
                         try
                         {
                             string timeDetailParam = new{ id = int.Parse(gameId) }.ToJson();
-                            string lotteryType = this.Platform.GetLine();                     	
-                            HttpHelper.GetResponse(ref loginResult, lotteryType+"/game/open_time", "POST", timeDetailParam , this.Platform.GetLine());
+                            string line = this.Platform.GetLine();                     	
+                            HttpHelper.GetResponse(ref loginResult, line+"/game/open_time", "POST", timeDetailParam , this.Platform.GetLine());
                             var timeDetailInfo = JsonConvert.DeserializeObject<DzylOpenTimeResponse>(loginResult);
 
                             string lastTimeDetail;
@@ -1591,8 +1591,8 @@ internal class OpenCodeFetcher
 
                 // Shows beginMoney then endMoney. For example, 100 → 105 gives '涨 +100.00(105.00)'
                 // and 105 → 100 gives '跌 -105.00(100.00)'.
-                string codeResulte = $"{cycleResult} {sign}{beginMoney:f2}({endMoney:f2})";
-                string singleOpencode = cycleCode + "\t" + codeResulte;
+                string codeResult = $"{cycleResult} {sign}{beginMoney:f2}({endMoney:f2})";
+                string singleOpencode = cycleCode + "\t" + codeResult;
                 singleOpencode = this.FormatIssueLine(singleOpencode);
 
                 // Reaching a stored line ends the scan. isAllExpect = false then keeps
@@ -1948,8 +1948,8 @@ internal class OpenCodeFetcher
         try
         {
             var indexCode = this.Platform.GetIndexCode(this.Lottery);
-			var httpHttpStatus = HttpHelper.GetResponse(ref text, indexCode, "GET", string.Empty, this.Platform.GetLine());
-            if (httpHttpStatus == HttpStatusCode.ExpectationFailed)
+			var httpStatus = HttpHelper.GetResponse(ref text, indexCode, "GET", string.Empty, this.Platform.GetLine());
+            if (httpStatus == HttpStatusCode.ExpectationFailed)
             {
                 this.Platform.AgainLoginMain(this.Lottery, text, 10);
                 return false;
@@ -1958,7 +1958,7 @@ internal class OpenCodeFetcher
 
             TmylOpenCodeHistory tmylOpenCodeHistory = JsonConvert.DeserializeObject<TmylOpenCodeHistory>(text);
             Dictionary<string, string> singleOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
-            bool isExpectChanged = true;
+            bool isAllExpect = true;
             foreach (TmylOpenCode item in tmylOpenCodeHistory.content)
             {
                 // Entries without an issue number are skipped before counting.
@@ -1983,7 +1983,7 @@ internal class OpenCodeFetcher
                 if (singleOpencodeDic.ContainsKey(singleOpencode))
                 {
                     flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
-                    isExpectChanged = false;
+                    isAllExpect = false;
                     break;
                 }
                 if (!dictionary.ContainsKey(singleOpencode))
@@ -1996,7 +1996,7 @@ internal class OpenCodeFetcher
             // throws into the general catch, and the result is false.
             var expect = tmylOpenCodeHistory.content.FirstOrDefault().numero;
             this.Platform.Expect = LotteryHelper.GetNextIssue(expect, "");
-            if (isExpectChanged)
+            if (isAllExpect)
             {
                 this.CheckResetNeeded(dictionary, ref flag);
             }
@@ -2037,8 +2037,8 @@ internal class OpenCodeFetcher
         try
         {
             var indexCode = this.Platform.GetIndexCode(this.Lottery);
-			var httpHttpStatus = HttpHelper.GetResponse(ref text, indexCode, "GET", string.Empty, this.Platform.GetLine());
-            if (httpHttpStatus == HttpStatusCode.ExpectationFailed)
+			var httpStatus = HttpHelper.GetResponse(ref text, indexCode, "GET", string.Empty, this.Platform.GetLine());
+            if (httpStatus == HttpStatusCode.ExpectationFailed)
             {
                 this.Platform.AgainLoginMain(this.Lottery, text, 10);
                 return false;
@@ -2047,7 +2047,7 @@ internal class OpenCodeFetcher
 
             Tm3ResponseBase<List<Tm3OpenCodeData>> tm3LotteryResponse = JsonConvert.DeserializeObject<Tm3ResponseBase<List<Tm3OpenCodeData>>>(text);
             Dictionary<string, string> singleOpencodeDic = LotteryHelper.ToLineDictionary(this.Results);
-            bool isExpectChanged = true;
+            bool isAllExpect = true;
             foreach (Tm3OpenCodeData item in tm3LotteryResponse.data)
             {
                 if (item.issue == null)
@@ -2063,7 +2063,7 @@ internal class OpenCodeFetcher
                 if (singleOpencodeDic.ContainsKey(singleOpencode))
                 {
                     flag = (!this.stopChecker.IsStopped() || dictionary.Count > 0);
-                    isExpectChanged = false;
+                    isAllExpect = false;
                     break;
                 }
                 if (!dictionary.ContainsKey(singleOpencode))
@@ -2075,7 +2075,7 @@ internal class OpenCodeFetcher
             // As in tmyl_opencode, an empty data list throws here and the result is false.
             var expect = tm3LotteryResponse.data.FirstOrDefault().issue;
             this.Platform.Expect = LotteryHelper.GetNextIssue(expect, "");
-            if (isExpectChanged)
+            if (isAllExpect)
             {
                 this.CheckResetNeeded(dictionary, ref flag);
             }
@@ -2171,8 +2171,8 @@ internal class OpenCodeFetcher
             //取得时间达率
             {
                 var timeDetailParam = new { id = int.Parse(gameId) };
-                string lotteryType = this.Platform.GetLine();                     	
-                HttpHelper.GetResponse(ref loginResult, lotteryType+"/game/open_time", "POST", timeDetailParam.ToJson() , this.Platform.GetLine());
+                string line = this.Platform.GetLine();                     	
+                HttpHelper.GetResponse(ref loginResult, line+"/game/open_time", "POST", timeDetailParam.ToJson() , this.Platform.GetLine());
                 var timeDetailInfo = JsonConvert.DeserializeObject<DzylOpenTimeResponse>(loginResult);
 
                 // Platform.Expect must be non-null here; otherwise Equals throws into the general
